@@ -6,7 +6,6 @@ using System.IO;
 using System.IO.Packaging;
 using System.Linq;
 using System.Net;
-using System.Windows;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using VistaDB;
@@ -16,10 +15,8 @@ using DocumentFormat.OpenXml; //As Excel
 using DocumentFormat.OpenXml.Packaging; //As Excel
 using DocumentFormat.OpenXml.Spreadsheet; //As Excel
 using System.Xml;
-using SpellCheck;
 using ICSharpCode.SharpZipLib.Zip; //SharpZipLib library used by zip functions
 using System.Diagnostics;
-using DG;  //DataGridView
 using System.Text.RegularExpressions; //used by GetWords
 using System.Management;
 

@@ -5,11 +5,9 @@ using System.Diagnostics;
 using System.Linq;
 using System.Security.Cryptography;
 using VistaDB.Provider;
-using VistaDB.Engine.Internal;
 using System.Windows.Forms;
 using System.Net.NetworkInformation;
 using System.Runtime.Versioning;
-using VistaDB.Engine.SQL.Enums;
 using log4net;
 using DocumentFormat.OpenXml.Packaging;
 

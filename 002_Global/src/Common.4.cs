@@ -6,8 +6,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
 using VistaDB;
-using VistaDB.Diagnostic;
-using VistaDB.DDA;
 using VistaDB.Provider;
 using Microsoft.Win32;
 using log4net;

@@ -6,7 +6,6 @@ using System.Text.RegularExpressions;
 using System.Reflection;
 using Microsoft.Win32;
 using System.Linq;
-using VistaDB.DDA;
 using VistaDB.Provider;
 using System.IO.Compression;
 using System.Data;

@@ -13,8 +13,6 @@ using System.Xml;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using iTextSharp.text.pdf.parser;
-using VistaDB.DDA;
-using VistaDB.Diagnostic;
 using VistaDB;
 using Microsoft.Office.Interop.PowerPoint;
 using System.Net.Mail;

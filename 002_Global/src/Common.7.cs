@@ -17,7 +17,6 @@ using System.Diagnostics;
 using System.Data.Common;
 using System.Web;
 using System.Net.Mail;
-using VistaDB.Diagnostic;
 using System.ComponentModel;
 using System.Management;
 

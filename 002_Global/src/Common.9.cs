@@ -16,7 +16,6 @@ namespace Global
     using Microsoft.VisualBasic.FileIO;
     using VistaDB.Provider;
     using DocumentFormat.OpenXml.Packaging;
-    using Wordprep;
     using File = System.IO.File;
 
     public static partial class Common

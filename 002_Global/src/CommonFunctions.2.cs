@@ -13,7 +13,6 @@ using System.Net.Sockets;
 using System.Web.Hosting;
 using VistaDB.Provider;
 using System.Security.Principal;
-using VistaDB.DDA;
 using System.Xml.Serialization;
 using System.Windows.Forms;
 using System.Drawing.Imaging;

@@ -222,7 +222,7 @@ namespace Global
             double dReadRatio = 3;
             try
             {
-                dReadRatio = Convert.ToDouble(AppNameKey.GetValue("ReadRatio"));
+                dReadRatio = Convert.ToDouble(AppNameKey.GetValue("ReadRatio") ?? dReadRatio);
             }
             catch
             {

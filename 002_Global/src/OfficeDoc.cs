@@ -40,6 +40,80 @@ namespace Global
 
 
         /// <summary>
+        /// Opens sFile in a new instance of its Office application. The extension is cut to four
+        /// characters as ReadFileContent does, and the running process ids are noted first so that
+        /// Close can find the instance this call started.
+        /// </summary>
+        public void Open(string sFile)
+        {
+            sOfficeDoc = sFile;
+            sExt = System.IO.Path.GetExtension(sFile).ToLower();
+            if (sExt.Length > 4) sExt = sExt.Substring(0, 4);
+            object objFile = sFile;
+            switch (sExt)
+            {
+                case ".doc":
+                case ".dot":
+                    Common.lst1 = Process.GetProcessesByName("WINWORD").Select(p => p.Id);
+                    wordApp = new Word.Application();
+                    wordDoc = wordApp.Documents.Open(ref objFile, ref objNull, ref objNull, ref objNull, ref objNull, ref objNull,
+                        ref objNull, ref objNull, ref objNull, ref objNull, ref objNull, ref objNull, ref objNull, ref objNull,
+                        ref objNull, ref objNull);
+                    break;
+                case ".xls":
+                case ".xlt":
+                    Common.lst1 = Process.GetProcessesByName("EXCEL").Select(p => p.Id);
+                    excelApp = new Excel.Application();
+                    excelDoc = excelApp.Workbooks.Open(sFile);
+                    break;
+                case ".ppt":
+                case ".pot":
+                    Common.lst1 = Process.GetProcessesByName("POWERPNT").Select(p => p.Id);
+                    powerpointApp = new PowerPoint.Application();
+                    powerpointDoc = powerpointApp.Presentations.Open(sFile, Microsoft.Office.Core.MsoTriState.msoFalse,
+                        Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoFalse);
+                    break;
+                default:
+                    Common.LogError("File with Extension " + sExt + " cannot be opened as it is not Word, Powerpoint or Excel file", new Exception());
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// The text of the open document: Word paragraphs, Excel used cells, PowerPoint text frames.
+        /// </summary>
+        public string GetContent()
+        {
+            string sContent = "";
+            switch (sExt)
+            {
+                case ".doc":
+                case ".dot":
+                    foreach (Word.Paragraph para in wordDoc.Paragraphs)
+                        sContent += para.Range.Text;
+                    break;
+                case ".xls":
+                case ".xlt":
+                    for (int i = 1; i <= excelDoc.Worksheets.Count; i++)
+                    {
+                        Excel.Range aRange = ((Excel.Worksheet)excelDoc.Worksheets[(object)i]).UsedRange;
+                        object[,] anArray = (object[,])aRange.get_Value(Excel.XlRangeValueDataType.xlRangeValueDefault);
+                        foreach (object cell in anArray)
+                            if (cell != null) sContent += cell.ToString() + " ";
+                    }
+                    break;
+                case ".ppt":
+                case ".pot":
+                    for (int i = 1; i <= powerpointDoc.Slides.Count; i++)
+                        foreach (PowerPoint.Shape shp in powerpointDoc.Slides[i].Shapes)
+                            if (shp.HasTextFrame == Microsoft.Office.Core.MsoTriState.msoTrue && shp.TextFrame.HasText == Microsoft.Office.Core.MsoTriState.msoTrue)
+                                sContent += shp.TextFrame.TextRange.Text + " ";
+                    break;
+            }
+            return sContent;
+        }
+
+        /// <summary>
         /// Stored in a static field, so the setting applies to every instance.
         /// </summary>
         public void SetInteractive(bool InteractiveStatus)

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Data;
 using System.Windows.Interop;
 using VistaDB.Provider;
-using VistaDB.DDA;
 
 namespace SimilarFiles
 {

@@ -1,0 +1,305 @@
+// Stand-in for Microsoft Office (Word, Excel, PowerPoint and Microsoft.Office.Core), the host
+// programs this add-in runs in, which can't be had here. Only the members the code calls. A
+// document object stands for a real file: its text and built-in properties are read from (and
+// properties saved to) that file through DocumentFormat.OpenXml; nothing is rendered.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Stubs;
+
+namespace Microsoft.Office.Core
+{
+    public enum MsoTriState { msoTrue = -1, msoFalse = 0, msoCTrue = 1, msoTriStateToggle = -3, msoTriStateMixed = -2 }
+}
+
+namespace Stubs
+{
+    /// <summary>The built-in properties of one file; what is set is written by Save.</summary>
+    public class DocumentProperties
+    {
+        readonly string path;
+        internal readonly Dictionary<string, object> Pending = new Dictionary<string, object>();
+        internal DocumentProperties(string path) { this.path = path; }
+
+        public DocumentProperty this[object name]
+        {
+            get => new DocumentProperty(this, Convert.ToString(name));
+            set => Pending[Convert.ToString(name)] = value is DocumentProperty p ? p.Value : value;
+        }
+
+        internal object Get(string name) => Pending.TryGetValue(name, out object v) ? v : OpenXmlText.GetProperty(path, name);
+
+        internal void Save()
+        {
+            foreach (var kv in Pending) OpenXmlText.SetProperty(path, kv.Key, kv.Value);
+            Pending.Clear();
+        }
+    }
+
+    public class DocumentProperty
+    {
+        readonly DocumentProperties owner;
+        readonly string name;
+        internal DocumentProperty(DocumentProperties owner, string name) { this.owner = owner; this.name = name; }
+        public object Value { get => owner.Get(name); set => owner.Pending[name] = value; }
+        public override string ToString() => Convert.ToString(Value);
+    }
+}
+
+namespace Microsoft.Office.Interop.Word
+{
+    public enum WdSaveOptions { wdDoNotSaveChanges = 0, wdPromptToSaveChanges = -2, wdSaveChanges = -1 }
+
+    public class _Application
+    {
+        public Documents Documents { get; }
+        public bool Visible { get; set; }
+        public Window ActiveWindow => Documents.Count == 0 ? null : new Window(Documents.Last());
+        public _Application() { Documents = new Documents(this); }
+        public void Quit(ref object SaveChanges, ref object OriginalFormat, ref object RouteDocument) => Documents.Clear();
+    }
+
+    public class Application : _Application { }
+
+    public class Documents : List<Document>
+    {
+        readonly _Application app;
+        internal Documents(_Application app) { this.app = app; }
+
+        public Document Open(ref object FileName, ref object ConfirmConversions, ref object ReadOnly, ref object AddToRecentFiles,
+            ref object PasswordDocument, ref object PasswordTemplate, ref object Revert, ref object WritePasswordDocument,
+            ref object WritePasswordTemplate, ref object Format, ref object Encoding, ref object Visible, ref object OpenAndRepair,
+            ref object DocumentDirection, ref object NoEncodingDialog, ref object XMLTransform)
+        {
+            var d = new Document(System.IO.Path.GetFullPath(Convert.ToString(FileName)), app);
+            Add(d);
+            return d;
+        }
+    }
+
+    public class Document
+    {
+        readonly _Application app;
+        internal Document(string fullName, _Application app)
+        {
+            FullName = fullName;
+            this.app = app;
+            BuiltInDocumentProperties = new DocumentProperties(fullName);
+        }
+        public string FullName { get; }
+        public object BuiltInDocumentProperties { get; }
+        public Paragraphs Paragraphs => new Paragraphs(OpenXmlText.Read(FullName));
+        public void Save() => ((DocumentProperties)BuiltInDocumentProperties).Save();
+        public void Close(ref object SaveChanges, ref object OriginalFormat, ref object RouteDocument) => app.Documents.Remove(this);
+    }
+
+    public class Paragraphs : IEnumerable
+    {
+        readonly List<Paragraph> items;
+        internal Paragraphs(string text) { items = text.TrimEnd('\r').Split('\r').Select(t => new Paragraph(t + "\r")).ToList(); }
+        public int Count => items.Count;
+        public Paragraph this[int index] => items[index - 1];
+        public IEnumerator GetEnumerator() => items.GetEnumerator();
+    }
+
+    public class Paragraph
+    {
+        internal Paragraph(string text) { Range = new Range { Text = text }; }
+        public Range Range { get; }
+    }
+
+    public class Range { public string Text { get; set; } }
+
+    public class Window
+    {
+        internal Window(Document document) { Document = document; Selection = new Selection(document); }
+        public Document Document { get; }
+        public Selection Selection { get; }
+    }
+
+    public class Selection
+    {
+        readonly Document document;
+        string text = "";
+        internal Selection(Document document) { this.document = document; }
+        public void WholeStory() => text = OpenXmlText.Read(document.FullName);
+        public void Copy() => System.Windows.Forms.Clipboard.SetText(text);
+    }
+}
+
+namespace Microsoft.Office.Interop.Excel
+{
+    public enum XlRangeValueDataType { xlRangeValueDefault = 10 }
+
+    public class _Application
+    {
+        public Workbooks Workbooks { get; }
+        public bool Visible { get; set; }
+        public Window ActiveWindow => Workbooks.Count == 0 ? null : new Window(Workbooks.Last());
+        public _Application() { Workbooks = new Workbooks(); }
+        public void Quit() => Workbooks.Clear();
+    }
+
+    public class Application : _Application { }
+
+    public class Workbooks : List<Workbook>
+    {
+        public Workbook Open(string Filename)
+        {
+            var w = new Workbook(System.IO.Path.GetFullPath(Filename), this);
+            Add(w);
+            return w;
+        }
+    }
+
+    public class Workbook
+    {
+        readonly Workbooks owner;
+        internal Workbook(string fullName, Workbooks owner)
+        {
+            FullName = fullName;
+            this.owner = owner;
+            BuiltinDocumentProperties = new DocumentProperties(fullName);
+            Worksheets = new Sheets(this);
+        }
+        public string FullName { get; }
+        public object BuiltinDocumentProperties { get; }
+        public Sheets Worksheets { get; }
+        public void Save() => ((DocumentProperties)BuiltinDocumentProperties).Save();
+        public void Close(object SaveChanges, object Filename, object RouteWorkbook) => owner.Remove(this);
+    }
+
+    /// <summary>The workbook's text as one sheet of one row, a cell a word.</summary>
+    public class Sheets
+    {
+        readonly Workbook book;
+        internal Sheets(Workbook book) { this.book = book; }
+        public int Count => 1;
+        public object this[object index] => new Worksheet(book);
+    }
+
+    public class Worksheet
+    {
+        internal Worksheet(Workbook book) { Parent = book; }
+        public object Parent { get; }
+        public Range UsedRange
+        {
+            get
+            {
+                var words = OpenXmlText.Read(((Workbook)Parent).FullName).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                var cells = new object[1, Math.Max(1, words.Length)];
+                for (int i = 0; i < words.Length; i++) cells[0, i] = words[i];
+                return new Range(cells);
+            }
+        }
+    }
+
+    public class Range
+    {
+        readonly object[,] cells;
+        internal Range(object[,] cells) { this.cells = cells; }
+        public int Count => cells.Length;
+        public object Value2 => cells[0, 0];
+        public Range Rows => new Range(new object[cells.GetLength(0), 1]);
+        public Range Columns => new Range(new object[1, cells.GetLength(1)]);
+        /// <summary>1-based, as Excel gives it.</summary>
+        public object get_Value(object RangeValueDataType)
+        {
+            var a = (object[,])Array.CreateInstance(typeof(object), new[] { cells.GetLength(0), cells.GetLength(1) }, new[] { 1, 1 });
+            for (int i = 0; i < cells.GetLength(0); i++)
+                for (int j = 0; j < cells.GetLength(1); j++) a[i + 1, j + 1] = cells[i, j];
+            return a;
+        }
+    }
+
+    public class Window
+    {
+        internal Window(Workbook book) { ActiveSheet = book.Worksheets[1]; }
+        public object ActiveSheet { get; }
+    }
+}
+
+namespace Microsoft.Office.Interop.PowerPoint
+{
+    using Microsoft.Office.Core;
+
+    public class _Application
+    {
+        public Presentations Presentations { get; }
+        public MsoTriState Visible { get; set; }
+        public DocumentWindow ActiveWindow => Presentations.Count == 0 ? null : new DocumentWindow(Presentations.Last());
+        public _Application() { Presentations = new Presentations(); }
+        public void Quit() => Presentations.Clear();
+    }
+
+    public class Application : _Application { }
+
+    public class Presentations : List<_Presentation>
+    {
+        public _Presentation Open(string FileName, MsoTriState ReadOnly, MsoTriState Untitled, MsoTriState WithWindow)
+        {
+            var p = new Presentation(System.IO.Path.GetFullPath(FileName), this);
+            Add(p);
+            return p;
+        }
+    }
+
+    public class _Presentation
+    {
+        readonly Presentations owner;
+        internal _Presentation(string fullName, Presentations owner)
+        {
+            FullName = fullName;
+            this.owner = owner;
+            BuiltInDocumentProperties = new DocumentProperties(fullName);
+        }
+        public string FullName { get; }
+        public object BuiltInDocumentProperties { get; }
+        public Slides Slides => new Slides(OpenXmlText.Slides(FullName));
+        public void Save() => ((DocumentProperties)BuiltInDocumentProperties).Save();
+        public void Close() => owner.Remove(this);
+    }
+
+    public class Presentation : _Presentation
+    {
+        internal Presentation(string fullName, Presentations owner) : base(fullName, owner) { }
+    }
+
+    public class Slides
+    {
+        readonly string[][] slides;
+        internal Slides(string[][] slides) { this.slides = slides; }
+        public int Count => slides.Length;
+        public Slide this[int index] => new Slide(slides[index - 1]);
+    }
+
+    public class Slide
+    {
+        internal Slide(string[] texts) { Shapes = texts.Select(t => new Shape(t)).ToList(); }
+        public List<Shape> Shapes { get; }
+    }
+
+    public class Shape
+    {
+        internal Shape(string text) { TextFrame = new TextFrame(text); }
+        public MsoTriState HasTextFrame => TextFrame.Text == null ? MsoTriState.msoFalse : MsoTriState.msoTrue;
+        public TextFrame TextFrame { get; }
+    }
+
+    public class TextFrame
+    {
+        internal readonly string Text;
+        internal TextFrame(string text) { Text = text; }
+        public MsoTriState HasText => string.IsNullOrEmpty(Text) ? MsoTriState.msoFalse : MsoTriState.msoTrue;
+        public TextRange TextRange => new TextRange { Text = Text };
+    }
+
+    public class TextRange { public string Text { get; set; } }
+
+    public class DocumentWindow
+    {
+        internal DocumentWindow(_Presentation presentation) { Presentation = presentation; }
+        public _Presentation Presentation { get; }
+    }
+}

@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using Global;
+
+namespace FindAlike.Tests
+{
+    /// <summary>A fresh copy of the template database, and a clean start for Common's cached state.</summary>
+    public static class TestHost
+    {
+        public static readonly string Dir = Path.Combine(Path.GetTempPath(), "findalike-tests-" + Guid.NewGuid().ToString("N"));
+        public static string Template => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FindAlike_Load.vdb5");
+
+        public static string NewDatabase()
+        {
+            Directory.CreateDirectory(Dir);
+            string file = Path.Combine(Dir, Guid.NewGuid().ToString("N") + ".vdb5");
+            File.Copy(Template, file);
+            return "Data Source='" + file + "'";
+        }
+
+        /// <summary>Points Common at a new local database, as SetConnections does.</summary>
+        public static string UseNewDatabase()
+        {
+            string conn = NewDatabase();
+            Common.ConfigVDB.Clear();
+            Common.bDataSetCreated = false;
+            Common.sEnv = Common.sEnvNetwork = conn;
+            Common.bLocalVista = Common.bNetworkVista = true;
+            Common.LocalConnectionVDB.Close();
+            Common.LocalConnectionVDB.ConnectionString = conn;
+            Common.NetworkConnectionVDB.Close();
+            Common.NetworkConnectionVDB.ConnectionString = conn;
+            return conn;
+        }
+    }
+
+    /// <summary>
+    /// Answers the message boxes that the code under test shows, and keeps their texts. A Windows
+    /// Forms timer on the calling thread ticks inside the box's modal loop.
+    /// </summary>
+    public static class Dialogs
+    {
+        public static List<string> Run(Action action, params DialogResult[] answers)
+        {
+            var seen = new List<string>();
+            int next = 0;
+            using (var timer = new Timer { Interval = 50 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form f in new List<Form>(Application.OpenForms.Cast()))
+                    {
+                        if (f.GetType().FullName != "System.Windows.Forms.MessageBox+MessageBoxForm") continue;
+                        seen.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f));
+                        f.DialogResult = next < answers.Length ? answers[next++] : DialogResult.OK;
+                    }
+                };
+                timer.Start();
+                action();
+            }
+            return seen;
+        }
+
+        static IEnumerable<Form> Cast(this FormCollection forms)
+        {
+            foreach (Form f in forms) yield return f;
+        }
+    }
+}
