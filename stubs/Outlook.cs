@@ -25,7 +25,25 @@ namespace Microsoft.Office.Interop.Outlook
         public Explorer ActiveExplorer() => explorer ?? (explorer = new Explorer());
         public Inspector ActiveInspector() => Inspector;
         public void Quit() { }
+
+        public event ApplicationEvents_11_NewMailExEventHandler NewMailEx;
+        public event SyncObjectEvents_SyncEndEventHandler SyncEnd;
+        static readonly List<_Application> running = new List<_Application>();
+        public _Application() { running.Add(this); }
+
+        /// <summary>Delivers the mails given to the store since the last time: NewMailEx with their entry IDs, then SyncEnd.</summary>
+        internal static void Deliver(string entryIDs)
+        {
+            foreach (var app in running.ToArray())
+            {
+                if (entryIDs != "") app.NewMailEx?.Invoke(entryIDs);
+                app.SyncEnd?.Invoke();
+            }
+        }
     }
+
+    public delegate void ApplicationEvents_11_NewMailExEventHandler(string EntryIDCollection);
+    public delegate void SyncObjectEvents_SyncEndEventHandler();
 
     public class Application : _Application { }
 
@@ -58,6 +76,17 @@ namespace Microsoft.Office.Interop.Outlook
         {
             var lines = File.ReadAllText(Path).Split(new[] { "\r\n" }, 2, StringSplitOptions.None);
             return new MailItem { Subject = lines[0], Body = lines.Length > 1 ? lines[1] : "" };
+        }
+
+        readonly List<string> undelivered = new List<string>();
+        internal void Arrived(MailItem item) => undelivered.Add(item.EntryID);
+
+        /// <summary>Send and receive: the mails that arrived since the last call are announced.</summary>
+        public void SendAndReceive(bool showProgressDialog)
+        {
+            string ids = string.Join(",", undelivered);
+            undelivered.Clear();
+            _Application.Deliver(ids);
         }
 
         public void Logon(object Profile, object Password, object ShowDialog, object NewSession) { }
@@ -150,6 +179,7 @@ namespace Microsoft.Office.Interop.Outlook
         {
             var m = new MailItem { Parent = owner };
             items.Add(m);
+            owner.Session.Arrived(m);
             return m;
         }
         public IEnumerator GetEnumerator() => items.GetEnumerator();

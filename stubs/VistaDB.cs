@@ -47,7 +47,8 @@ namespace VistaDB.Provider
         public override void Close() => Inner.Close();
         public override void Open() => Inner.Open();
         protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel) => Inner.BeginTransaction(isolationLevel);
-        protected override DbCommand CreateDbCommand() => new VistaDBCommand("", this);
+        public new VistaDBCommand CreateCommand() => new VistaDBCommand("", this);
+        protected override DbCommand CreateDbCommand() => CreateCommand();
         protected override void Dispose(bool disposing) { if (disposing) Inner.Dispose(); base.Dispose(disposing); }
     }
 

@@ -53,7 +53,7 @@ namespace Global
 				else
 				{
 					string s1 = "License OK. Using default  local database at " + Connection;
-					var objNetworkConnection = AppNameKey.GetValue("NetworkConnectionVDB");
+					var objNetworkConnection = AppNameKey.GetValue("NetworkConnection");
 					if (IsObjNullOrEmpty(objNetworkConnection) )
 					{
 						objNetworkConnection = "Data Source='" + sDBPath + "'";

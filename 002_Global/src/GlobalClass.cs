@@ -222,7 +222,11 @@ namespace Global
             SimilarFiles = 0,
             Containers = 1,
             WindowsSearch = 2,
-            Tag = 3
+            Tag = 3,
+            MODE_DATABASE = 4,
+            Document = 5,
+            Photo = 6,
+            FileSystem = 7
         }
 
         [Flags]

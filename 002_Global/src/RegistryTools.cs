@@ -10,26 +10,20 @@ namespace Global
     {
         public static object GetSetting(string appName, string name, object defaultValue)
         {
-            using (RegistryKey key = Registry.CurrentUser.OpenSubKey("Software\\" + appName))
-            {
-                return key?.GetValue(name) ?? defaultValue;
-            }
+            // Keys are not closed: under Mono, closing a key also invalidates the other handles
+            // open on it, such as Common.AppNameKey.
+            RegistryKey key = Registry.CurrentUser.OpenSubKey("Software\\" + appName);
+            return key?.GetValue(name) ?? defaultValue;
         }
 
         public static void SaveSetting(string appName, string name, string[] values)
         {
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\" + appName))
-            {
-                key.SetValue(name, values, RegistryValueKind.MultiString);
-            }
+            Registry.CurrentUser.CreateSubKey("Software\\" + appName).SetValue(name, values, RegistryValueKind.MultiString);
         }
 
         public static void DeleteSetting(string appName, string name)
         {
-            using (RegistryKey key = Registry.CurrentUser.OpenSubKey("Software\\" + appName, true))
-            {
-                key?.DeleteValue(name, false);
-            }
+            Registry.CurrentUser.OpenSubKey("Software\\" + appName, true)?.DeleteValue(name, false);
         }
     }
 }

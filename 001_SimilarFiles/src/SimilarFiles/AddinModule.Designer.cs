@@ -317,7 +317,7 @@ namespace SimilarFiles
         public void SetSearchMode(string sQuery)
         {
             Common.SearchQuery = sQuery;
-            Common.Mode = Common.OpMode.Search; 
+            Common.Mode = Common.OpMode.WindowsSearch; 
         }
         public void DefaultAction(string s,  System.Windows.Forms.Label lblStatus = null)
         {
@@ -383,7 +383,7 @@ namespace SimilarFiles
             }
 
             Cluster frmAlike = new Cluster();
-            if (Common.Mode == Common.OpMode.Search)
+            if (Common.Mode == Common.OpMode.WindowsSearch)
             {
                 frmAlike.SetColWidths();
                 frmAlike.SetCaption("Windows Search");
@@ -402,11 +402,15 @@ namespace SimilarFiles
             if (oResult == null)
             {
                 frmAlike.SetStatusLabel("Connection string to network  database not defined in registry entry HKCU\\Software\\FindAlike\\NetworkConnection.");
+                frmAlike.Show();
             }
             else
             {
                 if (!Common.TestConnection(oResult.ToString() + Common.dbLogin))
+                {
                     frmAlike.SetStatusLabel("Connection  to network database with connection " + oResult.ToString() + " failed.");
+                    frmAlike.Show();
+                }
                 else
                 {
                     Common.sEnvNetwork = oResult.ToString();
@@ -564,7 +568,7 @@ namespace SimilarFiles
                             }
                         }
 
-                        Marshal.ReleaseComObject(oExcelWindow);
+                        if (Marshal.IsComObject(oExcelWindow)) Marshal.ReleaseComObject(oExcelWindow);
                         break;
                     case AddinExpress.MSO.ADXOfficeHostApp.ohaWord:
                         Common.LaunchApp = "Word";
@@ -604,14 +608,14 @@ namespace SimilarFiles
                         catch (Exception ex)
                         {
                             Common.LogError("Failed to extract text from Word doc. May be due to presence of signed macros in docm file", ex);
-                            Marshal.ReleaseComObject(oWordWindow); 
+                            if (Marshal.IsComObject(oWordWindow)) Marshal.ReleaseComObject(oWordWindow); 
                             return sContent;
                         }
 
                         oWordWindow.Selection.Copy();
                         IDataObject data = Clipboard.GetDataObject();
                         sContent = data.GetData(DataFormats.Text).ToString();
-                        Marshal.ReleaseComObject(oWordWindow);
+                        if (Marshal.IsComObject(oWordWindow)) Marshal.ReleaseComObject(oWordWindow);
                         break;
                     case AddinExpress.MSO.ADXOfficeHostApp.ohaPowerPoint:
                         Common.LaunchApp = "PowerPoint";
@@ -659,7 +663,7 @@ namespace SimilarFiles
                                 }
                             }
                         }
-                        Marshal.ReleaseComObject(oPPDocWindow);
+                        if (Marshal.IsComObject(oPPDocWindow)) Marshal.ReleaseComObject(oPPDocWindow);
                         break;
                     case AddinExpress.MSO.ADXOfficeHostApp.ohaOutlook:
                         Common.LaunchApp = "Outlook";
@@ -670,7 +674,7 @@ namespace SimilarFiles
                             sContent = ActionInInspector();
                         else if (control.Context is Microsoft.Office.Interop.Outlook.Explorer)
                             sContent = ActionInExplorer();
-                        Marshal.ReleaseComObject(ActiveWindow);
+                        if (Marshal.IsComObject(ActiveWindow)) Marshal.ReleaseComObject(ActiveWindow);
                         break;
                     default:
                         sContent = AddinName + " doesn't support " + HostName;
@@ -710,7 +714,7 @@ namespace SimilarFiles
                         Common.ExcelDoc = true;
                         Common.FileOpened = oWorkBook.FullName;
                        
-                        Marshal.ReleaseComObject(oExcelWindow);
+                        if (Marshal.IsComObject(oExcelWindow)) Marshal.ReleaseComObject(oExcelWindow);
                         break;
                     case AddinExpress.MSO.ADXOfficeHostApp.ohaWord:
                         Common.LaunchApp = "Word";
@@ -719,7 +723,7 @@ namespace SimilarFiles
                         Common.FileOpened = oWordWindow.Document.FullName;
                         Common.WordDoc = true;
                        
-                        Marshal.ReleaseComObject(oWordWindow);
+                        if (Marshal.IsComObject(oWordWindow)) Marshal.ReleaseComObject(oWordWindow);
                         break;
                     case AddinExpress.MSO.ADXOfficeHostApp.ohaPowerPoint:
                         Common.LaunchApp = "PowerPoint";
@@ -729,7 +733,7 @@ namespace SimilarFiles
                         Common.PowerPointDoc = true;
                         Common.FileOpened = oCurrentPresentation.FullName;
                        
-                        Marshal.ReleaseComObject(oPPDocWindow);
+                        if (Marshal.IsComObject(oPPDocWindow)) Marshal.ReleaseComObject(oPPDocWindow);
                         break;
                     case AddinExpress.MSO.ADXOfficeHostApp.ohaOutlook:
                         Common.LaunchApp = "Outlook";
@@ -739,7 +743,7 @@ namespace SimilarFiles
                             sActiveWindow = ActionInInspector();
                         else if (control.Context is Microsoft.Office.Interop.Outlook.Explorer)
                             sActiveWindow = ActionInExplorer();
-                        Marshal.ReleaseComObject(ActiveWindow);
+                        if (Marshal.IsComObject(ActiveWindow)) Marshal.ReleaseComObject(ActiveWindow);
                         break;
                     default:
                         Common.FileOpened = AddinName + " doesn't support " + HostName;
@@ -936,7 +940,7 @@ namespace SimilarFiles
             if (oActiveExplorer != null)
             {
                 string oBody = GetBody(oActiveExplorer);
-                Marshal.ReleaseComObject(oActiveExplorer);
+                if (Marshal.IsComObject(oActiveExplorer)) Marshal.ReleaseComObject(oActiveExplorer);
                 return oBody;
             }
             return null;
@@ -959,7 +963,7 @@ namespace SimilarFiles
 
 
                 string oBody = GetBody(oActiveInspector);
-                Marshal.ReleaseComObject(oActiveInspector);
+                if (Marshal.IsComObject(oActiveInspector)) Marshal.ReleaseComObject(oActiveInspector);
                 return oBody;
             }
             return null;
@@ -981,7 +985,7 @@ namespace SimilarFiles
                 }
                 catch { }
                 finally
-                { if (selection != null) Marshal.ReleaseComObject(selection); }
+                { if (selection != null && Marshal.IsComObject(selection)) Marshal.ReleaseComObject(selection); }
             }
             else if (ExplorerOrInspector is Microsoft.Office.Interop.Outlook.Inspector)
             {
@@ -998,7 +1002,7 @@ namespace SimilarFiles
                 strBody = selObject.GetType().InvokeMember("Body",
                     System.Reflection.BindingFlags.GetProperty,
                     null, selObject, null).ToString() + "'";
-                Marshal.ReleaseComObject(selObject);
+                if (Marshal.IsComObject(selObject)) Marshal.ReleaseComObject(selObject);
             }
             return strBody;
 
@@ -1071,7 +1075,9 @@ namespace SimilarFiles
             }
             Cursor.Current = Cursors.WaitCursor;
     
-            Common.Mode = Common.OpMode.Search;
+            Common.Mode = Common.OpMode.WindowsSearch;
+            if (Common.sEnv == "")
+                Common.SetConnections();
             String s = GetInfoString(control);
             DefaultAction("");
             Cursor.Current = Cursors.Default;
@@ -1127,7 +1133,7 @@ namespace SimilarFiles
                             }
                         }
                     }
-                    Marshal.ReleaseComObject(explorer);
+                    if (Marshal.IsComObject(explorer)) Marshal.ReleaseComObject(explorer);
                     if (bAutoTag)
                     {
                         foreach (String sEntryID in sEntryIDs)
@@ -1172,7 +1178,9 @@ namespace SimilarFiles
         }
         private void WindowsSearch()
         {
-            Common.Mode = Common.OpMode.Search;
+            Common.Mode = Common.OpMode.WindowsSearch;
+            if (Common.sEnv == "")
+                Common.SetConnections();
             DefaultAction("");
         }
 
@@ -1191,7 +1199,7 @@ namespace SimilarFiles
             }
             Cursor.Current = Cursors.WaitCursor; ;
 
-            Common.Mode = Common.OpMode.AddTags;
+            Common.Mode = Common.OpMode.Tag;
             Common.CallingProgram = "FindAlike";
             // This gets Common.FileOpened to filename or Outlook entry to be tagged
             GetOpenedFileName(control);
@@ -1277,6 +1285,7 @@ namespace SimilarFiles
 
         private void AddinModule_AddinInitialize(object sender, EventArgs e)
         {
+            Common.CallingProgram = "FindAlike";
             ConfigNLog();
             if (AppNameKey.GetValue("ProcessIncoming") == null)
                 AppNameKey.SetValue("ProcessIncoming", "False");
@@ -1361,14 +1370,14 @@ namespace SimilarFiles
 
 
                         }
-                        Marshal.ReleaseComObject(newMailObject);
+                        if (Marshal.IsComObject(newMailObject)) Marshal.ReleaseComObject(newMailObject);
                     }
                 }
             }
             finally
             {
-                if (ns != null)
-                    Marshal.ReleaseComObject(ns);
+                if (ns != null && Marshal.IsComObject(ns))
+                    if (Marshal.IsComObject(ns)) Marshal.ReleaseComObject(ns);
                 aTimer.Enabled = true;
 
             }

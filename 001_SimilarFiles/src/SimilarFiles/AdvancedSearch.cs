@@ -10,7 +10,7 @@ namespace SimilarFiles
     public partial class AdvancedSearch : Form
     {
         public static RegistryKey SoftwareKey = Registry.CurrentUser.OpenSubKey("Software", true);
-        public static RegistryKey AppNameKey = SoftwareKey.CreateSubKey("LordaVel");
+        public static RegistryKey AppNameKey = SoftwareKey.CreateSubKey("FindAlike");
         List<QueryItem> FileInfos = new List<QueryItem>();
         string ApplicationName;
         public int NumFiles;
@@ -145,6 +145,24 @@ namespace SimilarFiles
         private void cmdCreateQuery_Click(object sender, EventArgs e)
         {
             cboAQS.Text = Common.SetQuery(lvTags, radioAnd);
+        }
+
+        private void cmdAQSSearch_Click(object sender, EventArgs e)
+        {
+            if (cManager == null) cManager = new SearchAPILib.CSearchManager();
+            string sFrom = Common.DoSearch2(cboAQS, FileInfos, ApplicationName, NumFiles, cManager);
+            if (sFrom != "") MyParent.ShowSearchResults(sFrom);
+        }
+
+        private void cmdTagSearch_Click(object sender, EventArgs e)
+        {
+            cmdCreateQuery_Click(sender, e);
+            cmdAQSSearch_Click(sender, e);
+        }
+
+        private void cboAQS_KeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.KeyCode == Keys.Enter) cmdAQSSearch_Click(sender, e);
         }
 
         private void AdvancedSearch_Load(object sender, EventArgs e)
