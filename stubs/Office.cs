@@ -37,6 +37,19 @@ namespace Stubs
         }
     }
 
+    /// <summary>An open document: its file and its built-in properties, which Save writes.</summary>
+    public class OfficeFile
+    {
+        internal OfficeFile(string fullName)
+        {
+            FullName = fullName;
+            Properties = new DocumentProperties(fullName);
+        }
+        public string FullName { get; }
+        internal DocumentProperties Properties { get; }
+        public void Save() => Properties.Save();
+    }
+
     public class DocumentProperty
     {
         readonly DocumentProperties owner;
@@ -78,19 +91,12 @@ namespace Microsoft.Office.Interop.Word
         }
     }
 
-    public class Document
+    public class Document : OfficeFile
     {
         readonly _Application app;
-        internal Document(string fullName, _Application app)
-        {
-            FullName = fullName;
-            this.app = app;
-            BuiltInDocumentProperties = new DocumentProperties(fullName);
-        }
-        public string FullName { get; }
-        public object BuiltInDocumentProperties { get; }
+        internal Document(string fullName, _Application app) : base(fullName) { this.app = app; }
+        public object BuiltInDocumentProperties => Properties;
         public Paragraphs Paragraphs => new Paragraphs(OpenXmlText.Read(FullName));
-        public void Save() => ((DocumentProperties)BuiltInDocumentProperties).Save();
         public void Close(ref object SaveChanges, ref object OriginalFormat, ref object RouteDocument) => app.Documents.Remove(this);
     }
 
@@ -153,20 +159,16 @@ namespace Microsoft.Office.Interop.Excel
         }
     }
 
-    public class Workbook
+    public class Workbook : OfficeFile
     {
         readonly Workbooks owner;
-        internal Workbook(string fullName, Workbooks owner)
+        internal Workbook(string fullName, Workbooks owner) : base(fullName)
         {
-            FullName = fullName;
             this.owner = owner;
-            BuiltinDocumentProperties = new DocumentProperties(fullName);
             Worksheets = new Sheets(this);
         }
-        public string FullName { get; }
-        public object BuiltinDocumentProperties { get; }
+        public object BuiltinDocumentProperties => Properties;
         public Sheets Worksheets { get; }
-        public void Save() => ((DocumentProperties)BuiltinDocumentProperties).Save();
         public void Close(object SaveChanges, object Filename, object RouteWorkbook) => owner.Remove(this);
     }
 
@@ -245,19 +247,12 @@ namespace Microsoft.Office.Interop.PowerPoint
         }
     }
 
-    public class _Presentation
+    public class _Presentation : OfficeFile
     {
         readonly Presentations owner;
-        internal _Presentation(string fullName, Presentations owner)
-        {
-            FullName = fullName;
-            this.owner = owner;
-            BuiltInDocumentProperties = new DocumentProperties(fullName);
-        }
-        public string FullName { get; }
-        public object BuiltInDocumentProperties { get; }
+        internal _Presentation(string fullName, Presentations owner) : base(fullName) { this.owner = owner; }
+        public object BuiltInDocumentProperties => Properties;
         public Slides Slides => new Slides(OpenXmlText.Slides(FullName));
-        public void Save() => ((DocumentProperties)BuiltInDocumentProperties).Save();
         public void Close() => owner.Remove(this);
     }
 

@@ -58,7 +58,8 @@ namespace OfficeHost
         /// <summary>Office's part: its application with the document or mails, and the add-in loaded into it.</summary>
         static string Start(ADXAddinModule module, string app, string[] rest, out object host, out object window)
         {
-            string click = null;
+            // For a document the control follows its path; for Outlook it is the argument that is no mail file.
+            string click = rest.Length > 1 ? rest[1] : null;
             switch (app)
             {
                 case "word":
@@ -68,14 +69,12 @@ namespace OfficeHost
                         ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing);
                     host = word;
                     window = word.ActiveWindow;
-                    click = rest.Length > 1 ? rest[1] : null;
                     break;
                 case "excel":
                     var excel = new Microsoft.Office.Interop.Excel.Application();
                     excel.Workbooks.Open(Path.GetFullPath(rest[0]));
                     host = excel;
                     window = excel.ActiveWindow;
-                    click = rest.Length > 1 ? rest[1] : null;
                     break;
                 case "powerpoint":
                     var powerpoint = new Microsoft.Office.Interop.PowerPoint.Application();
@@ -83,7 +82,6 @@ namespace OfficeHost
                         Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoTrue);
                     host = powerpoint;
                     window = powerpoint.ActiveWindow;
-                    click = rest.Length > 1 ? rest[1] : null;
                     break;
                 case "outlook":
                     var outlook = new Outlook.Application();

@@ -1377,7 +1377,7 @@ namespace SimilarFiles
             finally
             {
                 if (ns != null && Marshal.IsComObject(ns))
-                    if (Marshal.IsComObject(ns)) Marshal.ReleaseComObject(ns);
+                    Marshal.ReleaseComObject(ns);
                 aTimer.Enabled = true;
 
             }

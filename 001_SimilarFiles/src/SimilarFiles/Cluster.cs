@@ -80,12 +80,7 @@ namespace SimilarFiles
         public void SetText(string sText)
         {
             dg.Rows.Clear();
-            if (!bLicensed || Common.Mode == Common.OpMode.WindowsSearch) return;
-            if (sText.Trim() == "")
-            {
-                ShowNoData();
-                return;
-            }
+            if (!bLicensed || Common.Mode == Common.OpMode.WindowsSearch || sText.Trim() == "") return;
             string sProc = "";
             int iCount = 0;
             Dictionary<string, int> docVector = Common.GetDocVector(sText, ref sProc, ref iCount);
