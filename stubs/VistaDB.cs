@@ -45,7 +45,8 @@ namespace VistaDB.Provider
         public override ConnectionState State => Inner.State;
         public override void ChangeDatabase(string databaseName) { }
         public override void Close() => Inner.Close();
-        public override void Open() => Inner.Open();
+        /// <summary>Opening an open connection leaves it open, as VistaDB does.</summary>
+        public override void Open() { if (Inner.State != ConnectionState.Open) Inner.Open(); }
         protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel) => Inner.BeginTransaction(isolationLevel);
         public new VistaDBCommand CreateCommand() => new VistaDBCommand("", this);
         protected override DbCommand CreateDbCommand() => CreateCommand();

@@ -11,6 +11,9 @@ namespace FindAlike.Tests
     public static class TestHost
     {
         public static readonly string Dir = Path.Combine(Path.GetTempPath(), "findalike-tests-" + Guid.NewGuid().ToString("N"));
+        /// <summary>The installer's part, as the start does it.</summary>
+        static TestHost() => OfficeHost.Program.Install();
+
         public static string Template => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FindAlike_Load.vdb5");
 
         public static string NewDatabase()
@@ -33,7 +36,32 @@ namespace FindAlike.Tests
             Common.LocalConnectionVDB.ConnectionString = conn;
             Common.NetworkConnectionVDB.Close();
             Common.NetworkConnectionVDB.ConnectionString = conn;
+            Common.AppNameKey.SetValue("LocalConnection", conn);
+            Common.AppNameKey.SetValue("NetworkConnection", conn);
             return conn;
+        }
+    }
+
+    /// <summary>The library's own trial path: a database given the 30-day demo, issued once a machine.</summary>
+    public static class Licensed
+    {
+        static string demoDatabase;
+
+        /// <summary>Points Common at a copy of the database that holds the demo.</summary>
+        public static string UseDatabase()
+        {
+            if (demoDatabase == null)
+            {
+                string conn = TestHost.UseNewDatabase();
+                var lbl = new Label();
+                var details = new Dictionary<string, string>();
+                Common.CallingProgram = "FindAlike";
+                Dialogs.Run(() => Common.DatabaseConnection(conn, "NetworkConnection", ref lbl, ref details));
+                demoDatabase = Common.GetDbFromConnection(conn);
+            }
+            string copy = Common.GetDbFromConnection(TestHost.UseNewDatabase());
+            File.Copy(demoDatabase, copy, true);
+            return Common.sEnv;
         }
     }
 

@@ -677,8 +677,8 @@ namespace Global
                     ProcessStartInfo startInfo = new ProcessStartInfo();
                     startInfo.Verb = "OpenAsReadOnly";
                     startInfo.CreateNoWindow = true;
-                    startInfo.FileName = "\"" + sExtractor + "\"";
-                    startInfo.Arguments = "\"" + sFilePath + "\" \"" + sExeDir + "\\Out.txt\"";
+                    startInfo.FileName = sExtractor.Replace('\\', Path.DirectorySeparatorChar);
+                    startInfo.Arguments = ("\"" + sFilePath + "\" \"" + sExeDir + "\\Out.txt\"").Replace('\\', Path.DirectorySeparatorChar);
                     startInfo.UseShellExecute = false;
 
                     Process ExtractProcess = Process.Start(startInfo);
@@ -738,8 +738,8 @@ namespace Global
                     ProcessStartInfo startInfo = new ProcessStartInfo();
                     startInfo.Verb = "OpenAsReadOnly";
                     startInfo.CreateNoWindow = true;
-                    startInfo.FileName = "\"" + sExtractor + "\"";
-                    startInfo.Arguments = "\"" + sFilePath + "\" \"" + sExeDir + "\\Out.txt\" \"" + sExeDir + "\\Err.txt\"";
+                    startInfo.FileName = sExtractor.Replace('\\', Path.DirectorySeparatorChar);
+                    startInfo.Arguments = ("\"" + sFilePath + "\" \"" + sExeDir + "\\Out.txt\" \"" + sExeDir + "\\Err.txt\"").Replace('\\', Path.DirectorySeparatorChar);
                     startInfo.UseShellExecute = false;
 
                     Process ExtractProcess = Process.Start(startInfo);

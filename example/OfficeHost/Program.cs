@@ -15,7 +15,7 @@ using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace OfficeHost
 {
-    static class Program
+    public static class Program
     {
         [STAThread]
         static int Main(string[] args)
@@ -36,7 +36,7 @@ namespace OfficeHost
         }
 
         /// <summary>The installer's part, where it is missing.</summary>
-        static void Install()
+        public static void Install()
         {
             string exeDir = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\');
             if (Common.ToStringArray(RegistryTools.GetSetting("FindAlike", "ExeDir", new string[1]))[0] == "")
@@ -50,6 +50,8 @@ namespace OfficeHost
             string pdftotext = Path.Combine(exeDir, "pdftotext.exe");
             if (!File.Exists(pdftotext) && File.Exists("/usr/bin/pdftotext"))
                 Mono.Unix.UnixFileSystemInfo.GetFileSystemEntry("/usr/bin/pdftotext").CreateSymbolicLink(pdftotext);
+            // Windows always has HKCU\Software\Classes; Mono's registry starts without it.
+            Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\Classes");
             // Settings the FindAlike application's configuration screen writes.
             foreach (var setting in new[] { new[] { "TagMode", "All" }, new[] { "TagStore", "Metadata" }, new[] { "SearchStores", "All" }, new[] { "OfficeText", "False" } })
                 if (Common.AppNameKey.GetValue(setting[0]) == null) Common.AppNameKey.SetValue(setting[0], setting[1]);

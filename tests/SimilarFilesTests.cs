@@ -1,0 +1,89 @@
+using System;
+using System.Data;
+using System.Linq;
+using System.Windows.Forms;
+using Global;
+using VistaDB.Provider;
+using Xunit;
+using Word = Microsoft.Office.Interop.Word;
+
+namespace FindAlike.Tests
+{
+    public class SimilarFilesTests
+    {
+        /// <summary>Crawl rows as the FindAlike application would write them.</summary>
+        internal static void AddCrawledFile(string conn, string folder, string name, string text)
+        {
+            var vdb = new VistaDBConnection(conn);
+            vdb.Open();
+            var cmd = new VistaDBCommand("Insert Into Folders (FolderName) Values (@Folder)", vdb);
+            cmd.Parameters.AddWithValue("@Folder", folder);
+            cmd.ExecuteNonQuery();
+            cmd = new VistaDBCommand("Insert Into Files (FolderID, Name, Ext, FullPath, TextContent, Modified, GatherTime) Values ((Select Max(FolderID) from Folders), @Name, @Ext, @Path, @Text, @Now, @Now)", vdb);
+            cmd.Parameters.AddWithValue("@Name", name);
+            cmd.Parameters.AddWithValue("@Ext", System.IO.Path.GetExtension(name));
+            cmd.Parameters.AddWithValue("@Path", folder + "\\" + name);
+            cmd.Parameters.AddWithValue("@Text", text);
+            cmd.Parameters.AddWithValue("@Now", DateTime.Now);
+            cmd.ExecuteNonQuery();
+            vdb.Close();
+        }
+
+        static Form Results() => Application.OpenForms.Cast<Form>().Last(f => f is SimilarFiles.Cluster);
+
+        static string[] Column(Form results, int column) =>
+            ((DataGridView)results.Controls["dg"]).Rows.Cast<DataGridViewRow>().Select(r => Convert.ToString(r.Cells[column].Value)).ToArray();
+
+        [Fact]
+        public void SimilarFilesListsTheIndexedFilesMostSimilarFirst()
+        {
+            string conn = Licensed.UseDatabase();
+            AddCrawledFile(conn, "C:\\Finance", "Budget 2024.docx", "budget forecast marketing department budget costs");
+            AddCrawledFile(conn, "C:\\Sport", "Football.docx", "football league match results goals");
+            AddCrawledFile(conn, "C:\\Finance", "Costs.xlsx", "marketing costs salaries");
+            var module = AddinTests.StartInWord(AddinTests.NewDocx("Quarterly budget forecast for the marketing department budget"), out Word.Application word);
+
+            Dialogs.Run(() => AddinTests.Control(module, "Similar Files").Click(word.ActiveWindow));
+
+            Form results = Results();
+            Assert.Contains("License OK", results.Controls["lblStatus"].Text);
+            Assert.Equal(new[] { "Budget 2024.docx", "Costs.xlsx" }, Column(results, 0));
+            Assert.Equal(1, Common.RecordsInTable(conn, "UserLog", " where FileOpened like '%.docx'"));
+            results.Close();
+        }
+
+        [Fact]
+        public void ContainersListsTheFoldersOfSimilarFiles()
+        {
+            string conn = Licensed.UseDatabase();
+            AddCrawledFile(conn, "C:\\Finance", "Budget.docx", "budget forecast");
+            AddCrawledFile(conn, "C:\\Sales", "Forecast.docx", "sales forecast");
+            AddCrawledFile(conn, "C:\\Finance", "Plan.docx", "budget plan forecast");
+            var module = AddinTests.StartInWord(AddinTests.NewDocx("budget forecast"), out Word.Application word);
+            Common.LicenseCode = 5;
+
+            Dialogs.Run(() => AddinTests.Control(module, "Containers").Click(word.ActiveWindow));
+
+            Form results = Results();
+            Assert.Equal(new[] { "C:\\Finance", "C:\\Sales" }, Column(results, 1));
+            results.Close();
+        }
+
+        [Fact]
+        public void WithoutLicenceTheFormShowsTheStatusAndNoResults()
+        {
+            string conn = TestHost.UseNewDatabase();
+            Common.LicenseCode = 0;
+            AddCrawledFile(conn, "C:\\Finance", "Budget.docx", "budget forecast");
+            var module = AddinTests.StartInWord(AddinTests.NewDocx("budget forecast"), out Word.Application word);
+
+            Dialogs.Run(() => AddinTests.Control(module, "Similar Files").Click(word.ActiveWindow));
+
+            Form results = Results();
+            Assert.Equal("License key not found.", results.Controls["lblStatus"].Text);
+            Assert.False(results.Controls["dg"].Visible);
+            Assert.Equal(0, Common.LicenseCode);
+            results.Close();
+        }
+    }
+}
