@@ -85,5 +85,25 @@ namespace FindAlike.Tests
             Assert.Equal(0, Common.LicenseCode);
             results.Close();
         }
+
+        [Fact]
+        public void SearchOpensTheWindowsSearchForm()
+        {
+            TestHost.UseNewDatabase();
+            var module = AddinTests.StartInWord(AddinTests.NewDocx("Text"), out Word.Application word);
+
+            var shown = Dialogs.Run(() =>
+            {
+                AddinTests.Control(module, "Search").Click(word.ActiveWindow);
+                for (int i = 0; i < 20; i++) Application.DoEvents();
+            });
+
+            Assert.Empty(shown);
+            Assert.Equal("Windows Search", Results().Text);
+            Form search = Application.OpenForms.Cast<Form>().Last(f => f is SimilarFiles.AdvancedSearch);
+            Assert.StartsWith("Advanced Search", search.Text);
+            search.Close();
+            Results().Close();
+        }
     }
 }
