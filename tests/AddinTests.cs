@@ -8,7 +8,9 @@ using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
 using Global;
 using Xunit;
-using Word = Microsoft.Office.Interop.Word;
+using A = DocumentFormat.OpenXml.Drawing;
+using P = DocumentFormat.OpenXml.Presentation;
+using S = DocumentFormat.OpenXml.Spreadsheet;
 
 namespace FindAlike.Tests
 {
@@ -26,34 +28,63 @@ namespace FindAlike.Tests
             return path;
         }
 
-        /// <summary>Office's part: Word with the document open and the add-in loaded into it.</summary>
-        internal static SimilarFiles.AddinModule StartInWord(string docx, out Word.Application word)
+        internal static string NewXlsx(string text)
         {
-            word = new Word.Application();
-            object file = docx, missing = Type.Missing;
-            word.Documents.Open(ref file, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing,
-                ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing);
+            Directory.CreateDirectory(TestHost.Dir);
+            string path = Path.Combine(TestHost.Dir, Guid.NewGuid().ToString("N") + ".xlsx");
+            using (var doc = SpreadsheetDocument.Create(path, SpreadsheetDocumentType.Workbook))
+            {
+                var book = doc.AddWorkbookPart();
+                book.Workbook = new S.Workbook(new S.Sheets(new S.Sheet { Id = "rSheet", SheetId = 1, Name = "Sheet1" }));
+                var sheet = book.AddNewPart<WorksheetPart>("rSheet");
+                sheet.Worksheet = new S.Worksheet(new S.SheetData(new S.Row(text.Split(' ').Select(w =>
+                    new S.Cell { DataType = S.CellValues.InlineString, InlineString = new S.InlineString(new S.Text(w)) }))));
+            }
+            return path;
+        }
+
+        internal static string NewPptx(string text)
+        {
+            Directory.CreateDirectory(TestHost.Dir);
+            string path = Path.Combine(TestHost.Dir, Guid.NewGuid().ToString("N") + ".pptx");
+            using (var doc = PresentationDocument.Create(path, PresentationDocumentType.Presentation))
+            {
+                var pres = doc.AddPresentationPart();
+                var slide = pres.AddNewPart<SlidePart>("rSlide");
+                slide.Slide = new P.Slide(new P.CommonSlideData(new P.ShapeTree(new P.Shape(
+                    new P.TextBody(new A.BodyProperties(), new A.Paragraph(new A.Run(new A.Text(text))))))));
+                pres.Presentation = new P.Presentation(new P.SlideIdList(new P.SlideId { Id = 256, RelationshipId = "rSlide" }));
+            }
+            return path;
+        }
+
+        internal static string NewDocument(string app, string text) =>
+            app == "word" ? NewDocx(text) : app == "excel" ? NewXlsx(text) : NewPptx(text);
+
+        /// <summary>Office's part, as the start does it: the application with the document or mails, the add-in loaded into it.</summary>
+        internal static SimilarFiles.AddinModule Start(string app, out object window, params string[] args)
+        {
             var module = new SimilarFiles.AddinModule();
-            Array custom = new object[0];
-            module.OnConnection(word, 0, null, ref custom);
-            module.OnStartupComplete(ref custom);
+            OfficeHost.Program.Start(module, app, args, out object host, out window);
             return module;
         }
 
         internal static ADXRibbonButton Control(ADXAddinModule module, string caption) =>
-            module.GetContainer().Components.OfType<ADXRibbonButton>().Single(c => c.Caption == caption);
+            OfficeHost.Program.Controls(module, module.HostApplication).Single(c => c.Caption == caption);
 
-        [Fact]
-        public void StartLoadsTheModuleWithItsControlsAndProcessIncomingFromTheRegistry()
+        [Theory]
+        [InlineData("word", "Search,Similar Files,Tag,Containers")]
+        [InlineData("excel", "Search,Similar Files,Tag,Containers")]
+        [InlineData("powerpoint", "Search,Similar Files,Tag,Containers")]
+        [InlineData("outlook", "Search..,Tag..,Auto-Tag,Process Incoming")]
+        public void StartLoadsTheModuleWithItsControlsAndProcessIncomingFromTheRegistry(string app, string captions)
         {
             Common.AppNameKey.SetValue("ProcessIncoming", "True");
-            var module = StartInWord(NewDocx("Hello"), out _);
-            Assert.Equal(ADXOfficeHostApp.ohaWord, module.HostType);
+            var module = Start(app, out _, app == "outlook" ? new string[0] : new[] { NewDocument(app, "Hello") });
+            Assert.Equal(app, module.HostName.ToLowerInvariant());
             Assert.Equal("FindAlike", Common.CallingProgram);
-            Assert.True(((ADXRibbonCheckBox)Control(module, "Process Incoming")).Pressed);
-            var wordTab = module.GetContainer().Components.OfType<ADXRibbonTab>().Single(t => (t.Ribbons & ADXRibbons.rbWord) != 0);
-            Assert.Equal(new[] { "Search", "Similar Files", "Tag", "Containers" },
-                wordTab.Controls.SelectMany(g => g.Controls).Select(c => c.Caption).ToArray());
+            Assert.True(((ADXRibbonCheckBox)module.GetContainer().Components.OfType<ADXRibbonCheckBox>().Single()).Pressed);
+            Assert.Equal(captions, string.Join(",", OfficeHost.Program.Controls(module, module.HostApplication).Select(c => c.Caption)));
             Assert.NotNull(NLog.LogManager.Configuration.FindTargetByName("file"));
         }
 
@@ -61,8 +92,8 @@ namespace FindAlike.Tests
         public void SimilarFilesWithoutCrawlIndexSaysSo()
         {
             TestHost.UseNewDatabase();
-            var module = StartInWord(NewDocx("Quarterly budget forecast"), out Word.Application word);
-            var shown = Dialogs.Run(() => Control(module, "Similar Files").Click(word.ActiveWindow));
+            var module = Start("word", out object window, NewDocx("Quarterly budget forecast"));
+            var shown = Dialogs.Run(() => Control(module, "Similar Files").Click(window));
             Assert.Equal(new[] { "No Crawl index present to determine Similar Files. Create Index from FindAlike Application." }, shown.ToArray());
         }
 
@@ -70,8 +101,8 @@ namespace FindAlike.Tests
         public void ContainersIsRefusedBelowLicenceLevelFive()
         {
             Common.LicenseCode = 2;
-            var module = StartInWord(NewDocx("Text"), out Word.Application word);
-            var shown = Dialogs.Run(() => Control(module, "Containers").Click(word.ActiveWindow));
+            var module = Start("word", out object window, NewDocx("Text"));
+            var shown = Dialogs.Run(() => Control(module, "Containers").Click(window));
             Assert.Equal(new[] { "Current license does not support Containers operation. Obtain Workgroup ProEDRMS license key" }, shown.ToArray());
         }
     }

@@ -34,21 +34,24 @@ namespace FindAlike.Tests
         static string[] Column(Form results, int column) =>
             ((DataGridView)results.Controls["dg"]).Rows.Cast<DataGridViewRow>().Select(r => Convert.ToString(r.Cells[column].Value)).ToArray();
 
-        [Fact]
-        public void SimilarFilesListsTheIndexedFilesMostSimilarFirst()
+        [Theory]
+        [InlineData("word")]
+        [InlineData("excel")]
+        [InlineData("powerpoint")]
+        public void SimilarFilesListsTheIndexedFilesMostSimilarFirst(string app)
         {
             string conn = Licensed.UseDatabase();
             AddCrawledFile(conn, "C:\\Finance", "Budget 2024.docx", "budget forecast marketing department budget costs");
             AddCrawledFile(conn, "C:\\Sport", "Football.docx", "football league match results goals");
             AddCrawledFile(conn, "C:\\Finance", "Costs.xlsx", "marketing costs salaries");
-            var module = AddinTests.StartInWord(AddinTests.NewDocx("Quarterly budget forecast for the marketing department budget"), out Word.Application word);
+            var module = AddinTests.Start(app, out object window, AddinTests.NewDocument(app, "Quarterly budget forecast for the marketing department budget"));
 
-            Dialogs.Run(() => AddinTests.Control(module, "Similar Files").Click(word.ActiveWindow));
+            Dialogs.Run(() => AddinTests.Control(module, "Similar Files").Click(window));
 
             Form results = Results();
             Assert.Contains("License OK", results.Controls["lblStatus"].Text);
             Assert.Equal(new[] { "Budget 2024.docx", "Costs.xlsx" }, Column(results, 0));
-            Assert.Equal(1, Common.RecordsInTable(conn, "UserLog", " where FileOpened like '%.docx'"));
+            Assert.Equal(1, Common.RecordsInTable(conn, "UserLog", " where FileOpened = '" + Common.FileOpened + "'"));
             results.Close();
         }
 
@@ -59,10 +62,10 @@ namespace FindAlike.Tests
             AddCrawledFile(conn, "C:\\Finance", "Budget.docx", "budget forecast");
             AddCrawledFile(conn, "C:\\Sales", "Forecast.docx", "sales forecast");
             AddCrawledFile(conn, "C:\\Finance", "Plan.docx", "budget plan forecast");
-            var module = AddinTests.StartInWord(AddinTests.NewDocx("budget forecast"), out Word.Application word);
+            var module = AddinTests.Start("word", out object window, AddinTests.NewDocx("budget forecast"));
             Common.LicenseCode = 5;
 
-            Dialogs.Run(() => AddinTests.Control(module, "Containers").Click(word.ActiveWindow));
+            Dialogs.Run(() => AddinTests.Control(module, "Containers").Click(window));
 
             Form results = Results();
             Assert.Equal(new[] { "C:\\Finance", "C:\\Sales" }, Column(results, 1));
@@ -75,9 +78,9 @@ namespace FindAlike.Tests
             string conn = TestHost.UseNewDatabase();
             Common.LicenseCode = 0;
             AddCrawledFile(conn, "C:\\Finance", "Budget.docx", "budget forecast");
-            var module = AddinTests.StartInWord(AddinTests.NewDocx("budget forecast"), out Word.Application word);
+            var module = AddinTests.Start("word", out object window, AddinTests.NewDocx("budget forecast"));
 
-            Dialogs.Run(() => AddinTests.Control(module, "Similar Files").Click(word.ActiveWindow));
+            Dialogs.Run(() => AddinTests.Control(module, "Similar Files").Click(window));
 
             Form results = Results();
             Assert.Equal("License key not found.", results.Controls["lblStatus"].Text);
@@ -86,15 +89,17 @@ namespace FindAlike.Tests
             results.Close();
         }
 
-        [Fact]
-        public void SearchOpensTheWindowsSearchForm()
+        [Theory]
+        [InlineData("word", "Search")]
+        [InlineData("outlook", "Search..")]
+        public void SearchOpensTheWindowsSearchForm(string app, string caption)
         {
             TestHost.UseNewDatabase();
-            var module = AddinTests.StartInWord(AddinTests.NewDocx("Text"), out Word.Application word);
+            var module = AddinTests.Start(app, out object window, app == "word" ? new[] { AddinTests.NewDocx("Text") } : new string[0]);
 
             var shown = Dialogs.Run(() =>
             {
-                AddinTests.Control(module, "Search").Click(word.ActiveWindow);
+                AddinTests.Control(module, caption).Click(window);
                 for (int i = 0; i < 20; i++) Application.DoEvents();
             });
 

@@ -58,7 +58,7 @@ namespace OfficeHost
         }
 
         /// <summary>Office's part: its application with the document or mails, and the add-in loaded into it.</summary>
-        static string Start(ADXAddinModule module, string app, string[] rest, out object host, out object window)
+        public static string Start(ADXAddinModule module, string app, string[] rest, out object host, out object window)
         {
             // For a document the control follows its path; for Outlook it is the argument that is no mail file.
             string click = rest.Length > 1 ? rest[1] : null;
@@ -111,7 +111,7 @@ namespace OfficeHost
         }
 
         /// <summary>The module's ribbon buttons and check boxes for the host application.</summary>
-        static ADXRibbonButton[] Controls(ADXAddinModule module, object host)
+        public static ADXRibbonButton[] Controls(ADXAddinModule module, object host)
         {
             ADXRibbons ribbon = host is Outlook._Application ? ADXRibbons.rbOutExplorer
                 : host is Microsoft.Office.Interop.Word._Application ? ADXRibbons.rbWord
