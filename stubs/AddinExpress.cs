@@ -1,6 +1,7 @@
 // Stand-in for Add-in Express (AddinExpress.MSO), the framework that loads this add-in into Office.
 // Only what the add-in uses, plus the calls Office makes on an add-in: OnConnection and
-// OnStartupComplete (IDTExtensibility2) raise AddinInitialize and AddinStartupComplete, a ribbon
+// OnStartupComplete (IDTExtensibility2) raise AddinInitialize and AddinStartupComplete,
+// OnDisconnection unhooks the Outlook events, a ribbon
 // control's Click is Office running its onAction callback, and the Outlook events come from the
 // host's Outlook application.
 using System;
@@ -67,6 +68,13 @@ namespace AddinExpress.MSO
         }
 
         public void OnStartupComplete(ref Array custom) => AddinStartupComplete?.Invoke(this, EventArgs.Empty);
+
+        /// <summary>Office unloads the add-in.</summary>
+        public void OnDisconnection(int RemoveMode, ref Array custom)
+        {
+            foreach (IComponent c in GetContainer().Components)
+                if (c is ADXOutlookAppEvents events) events.Disconnect();
+        }
     }
 
     public class ADXRibbonControl : Component
@@ -117,11 +125,24 @@ namespace AddinExpress.MSO
         public event ADXOlNewMailEx_EventHandler NewMailEx;
         public event ADXOlSyncObjectEnd_EventHandler SyncEnd;
 
+        Outlook._Application outlook;
+
         internal void Connect(Outlook._Application outlook)
         {
-            outlook.NewMailEx += ids => NewMailEx?.Invoke(this, ids);
-            outlook.SyncEnd += () => SyncEnd?.Invoke(this, null);
+            this.outlook = outlook;
+            outlook.NewMailEx += OnNewMailEx;
+            outlook.SyncEnd += OnSyncEnd;
         }
+
+        internal void Disconnect()
+        {
+            if (outlook == null) return;
+            outlook.NewMailEx -= OnNewMailEx;
+            outlook.SyncEnd -= OnSyncEnd;
+        }
+
+        void OnNewMailEx(string ids) => NewMailEx?.Invoke(this, ids);
+        void OnSyncEnd() => SyncEnd?.Invoke(this, null);
     }
 
     public class ADXOlFolderPage : Component

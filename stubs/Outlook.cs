@@ -1,6 +1,6 @@
 // Stand-in for Microsoft Outlook (Microsoft.Office.Interop.Outlook), a host program that can't be
 // had here. It holds a small mail store in memory: the mails given to it (Items.Add) with their
-// folders. Outlook is single-instance, so every Application, however created, sees the same store.
+// folders; a mail added to a folder arrives (NewMailEx). Outlook is single-instance, so every Application, however created, sees the same store.
 // Only the members the code calls.
 using System;
 using System.Collections;
@@ -31,14 +31,16 @@ namespace Microsoft.Office.Interop.Outlook
         static readonly List<_Application> running = new List<_Application>();
         public _Application() { running.Add(this); }
 
-        /// <summary>Delivers the mails given to the store since the last time: NewMailEx with their entry IDs, then SyncEnd.</summary>
-        internal static void Deliver(string entryIDs)
+        /// <summary>A mail arrived: NewMailEx with its entry ID.</summary>
+        internal static void Arrived(string entryID)
         {
-            foreach (var app in running.ToArray())
-            {
-                if (entryIDs != "") app.NewMailEx?.Invoke(entryIDs);
-                app.SyncEnd?.Invoke();
-            }
+            foreach (var app in running.ToArray()) app.NewMailEx?.Invoke(entryID);
+        }
+
+        /// <summary>A send and receive ended: SyncEnd.</summary>
+        internal static void Synchronized()
+        {
+            foreach (var app in running.ToArray()) app.SyncEnd?.Invoke();
         }
     }
 
@@ -78,16 +80,8 @@ namespace Microsoft.Office.Interop.Outlook
             return new MailItem { Subject = lines[0], Body = lines.Length > 1 ? lines[1] : "" };
         }
 
-        readonly List<string> undelivered = new List<string>();
-        internal void Arrived(MailItem item) => undelivered.Add(item.EntryID);
-
-        /// <summary>Send and receive: the mails that arrived since the last call are announced.</summary>
-        public void SendAndReceive(bool showProgressDialog)
-        {
-            string ids = string.Join(",", undelivered);
-            undelivered.Clear();
-            _Application.Deliver(ids);
-        }
+        /// <summary>Send and receive: the mails have arrived already, so only SyncEnd is raised.</summary>
+        public void SendAndReceive(bool showProgressDialog) => _Application.Synchronized();
 
         public void Logon(object Profile, object Password, object ShowDialog, object NewSession) { }
         public void Logoff() { }
@@ -179,7 +173,7 @@ namespace Microsoft.Office.Interop.Outlook
         {
             var m = new MailItem { Parent = owner };
             items.Add(m);
-            owner.Session.Arrived(m);
+            _Application.Arrived(m.EntryID);
             return m;
         }
         public IEnumerator GetEnumerator() => items.GetEnumerator();

@@ -62,9 +62,14 @@ namespace FindAlike.Tests
             app == "word" ? NewDocx(text) : app == "excel" ? NewXlsx(text) : NewPptx(text);
 
         /// <summary>Office's part, as the start does it: the application with the document or mails, the add-in loaded into it.</summary>
+        static SimilarFiles.AddinModule loaded;
+
+        /// <summary>One add-in is loaded at a time: the one before is unloaded first.</summary>
         internal static SimilarFiles.AddinModule Start(string app, out object window, params string[] args)
         {
-            var module = new SimilarFiles.AddinModule();
+            Array custom = new object[0];
+            loaded?.OnDisconnection(0, ref custom);
+            var module = loaded = new SimilarFiles.AddinModule();
             OfficeHost.Program.Start(module, app, args, out object host, out window);
             return module;
         }

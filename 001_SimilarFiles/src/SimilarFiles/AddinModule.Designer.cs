@@ -1092,6 +1092,8 @@ namespace SimilarFiles
         private void GetSelectedMails(bool bAutoTag = false)
         {
             int iCount = 0;
+            if (Common.sEnv == "")
+                Common.SetConnections();
             try
             {
                 Microsoft.Office.Interop.Outlook.Explorer explorer = OutlookApp.ActiveExplorer();

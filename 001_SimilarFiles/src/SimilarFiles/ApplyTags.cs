@@ -45,9 +45,7 @@ namespace SimilarFiles
 
         private void cmdAddTag_Click(object sender, EventArgs e)
         {
-            string sTag = txtNewTag.Text.Trim();
-            if (!Common.ValidateTag(sTag, "")) return;
-            Common.AddNewTag(sTag, "");
+            Common.AddNewTag(txtNewTag.Text.Trim(), "");
             Common.FillKeywords(lvTags);
             txtNewTag.Text = "";
         }
@@ -166,6 +164,9 @@ namespace SimilarFiles
             try
             {
                 var mail = (Outlook.MailItem)new Outlook.Application().GetNamespace("MAPI").GetItemFromID(entryID);
+                // As DefaultAction reads them, for the Outlook buttons and new mail that come here without it.
+                Common.ClassifierLocation = Common.GetConfig(Common.sEnv, "ClassifierLocation", false);
+                Common.KlarityThreshold = Convert.ToDouble(Common.GetConfig(Common.sEnv, "cboAutoTagThresh", false));
                 K3COM.CCategoriser oKlarity = new K3COM.CCategoriser();
                 oKlarity.ConceptThreshold = Common.KlarityThreshold;
                 oKlarity.NoOfKeywords = 5;
