@@ -36,6 +36,8 @@ namespace FindAlike.Tests
             Common.LocalConnectionVDB.ConnectionString = conn;
             Common.NetworkConnectionVDB.Close();
             Common.NetworkConnectionVDB.ConnectionString = conn;
+            Common.LocalConnectionVDB.Open();
+            Common.NetworkConnectionVDB.Open();
             Common.AppNameKey.SetValue("LocalConnection", conn);
             Common.AppNameKey.SetValue("NetworkConnection", conn);
             return conn;

@@ -20,6 +20,7 @@ namespace SimilarFiles
         private DataGridView dg;
         private Button cmdAdvancedSearch;
         private Button cmdOptions;
+        private Button cmdArchive;
         private bool bLicensed = false;
 
         // Column order of the results grid, the same in every mode.
@@ -111,6 +112,7 @@ namespace SimilarFiles
 
             foreach (object[] r in results.OrderByDescending(r => (double)r[ScoreCol]))
                 dg.Rows.Add(r);
+            cmdArchive.Enabled = ArchivedFiles().Count > 0;
             lblStatus.Text = lblStatus.Text + " - " + dg.Rows.Count + (Common.Mode == Common.OpMode.Containers ? " folders" : " files") + " found";
         }
 
@@ -146,6 +148,25 @@ namespace SimilarFiles
                 Common.LogError("Windows Search query failed", ex, sFrom, "Error", false);
                 lblStatus.Text = "Windows Search query failed: " + ex.Message;
             }
+        }
+
+        /// <summary>The listed files that came out of archives, under the unpack folder: name and path.</summary>
+        List<Tuple<string, string>> ArchivedFiles()
+        {
+            var files = new List<Tuple<string, string>>();
+            if (Common.NullToEmpty(Common.UnpackDataStore) == "") return files;
+            foreach (DataGridViewRow row in dg.Rows)
+            {
+                string sFolder = Common.NullToEmpty(row.Cells[FolderCol].Value);
+                if (sFolder.StartsWith(Common.UnpackDataStore, StringComparison.OrdinalIgnoreCase))
+                    files.Add(Tuple.Create(Common.NullToEmpty(row.Cells[FileCol].Value), sFolder + "\\" + row.Cells[FileCol].Value));
+            }
+            return files;
+        }
+
+        private void cmdArchive_Click(object sender, EventArgs e)
+        {
+            new FileArchive(ArchivedFiles()).Show();
         }
 
         private void cmdAdvancedSearch_Click(object sender, EventArgs e)
@@ -187,10 +208,11 @@ namespace SimilarFiles
             dg = new DataGridView();
             cmdAdvancedSearch = new Button();
             cmdOptions = new Button();
+            cmdArchive = new Button();
             SuspendLayout();
             lblStatus.Location = new System.Drawing.Point(12, 9);
             lblStatus.Name = "lblStatus";
-            lblStatus.Size = new System.Drawing.Size(560, 20);
+            lblStatus.Size = new System.Drawing.Size(680, 20);
             lblStatus.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             lblStoresToSearch.Location = new System.Drawing.Point(12, 32);
             lblStoresToSearch.Name = "lblStoresToSearch";
@@ -205,9 +227,15 @@ namespace SimilarFiles
             cmdOptions.Size = new System.Drawing.Size(100, 24);
             cmdOptions.Text = "Options..";
             cmdOptions.Click += new EventHandler(cmdOptions_Click);
+            cmdArchive.Location = new System.Drawing.Point(580, 30);
+            cmdArchive.Name = "cmdArchive";
+            cmdArchive.Size = new System.Drawing.Size(120, 24);
+            cmdArchive.Text = "Files in Archives";
+            cmdArchive.Enabled = false;
+            cmdArchive.Click += new EventHandler(cmdArchive_Click);
             dg.Name = "dg";
             dg.Location = new System.Drawing.Point(12, 60);
-            dg.Size = new System.Drawing.Size(570, 230);
+            dg.Size = new System.Drawing.Size(690, 230);
             dg.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             dg.AllowUserToAddRows = false;
             dg.ReadOnly = true;
@@ -216,11 +244,12 @@ namespace SimilarFiles
             foreach (string sColumn in new[] { "Name", "Folder", "Score", "Modified", "Keywords", "Tags", "Outlook Entry ID", "Ext", "Author", "Last Edited By" })
                 dg.Columns.Add(sColumn.Replace(" ", ""), sColumn);
             dg.CellContentDoubleClick += new DataGridViewCellEventHandler(dg_CellContentDoubleClick);
-            ClientSize = new System.Drawing.Size(594, 302);
+            ClientSize = new System.Drawing.Size(714, 302);
             Controls.Add(lblStatus);
             Controls.Add(lblStoresToSearch);
             Controls.Add(cmdAdvancedSearch);
             Controls.Add(cmdOptions);
+            Controls.Add(cmdArchive);
             Controls.Add(dg);
             Name = "Cluster";
             Text = "Similar Files";

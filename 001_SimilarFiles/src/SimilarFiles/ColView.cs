@@ -122,8 +122,7 @@ namespace SimilarFiles
                 radioTo.Checked = true; radioSubject.Checked = false;
             }
 
-            // Read from the database config. cboAQMax_SelectedIndexChanged writes the registry
-            // instead.
+            // Read from the database config, where cboAQMax_SelectedIndexChanged writes it.
             cboAQMax.Text = Global.Common.GetConfig((string)Global.Common.LocalConnectionVDB.ConnectionString, "AQMax", false);
 
             // Writes the default "File" first, so the switch below never calls ToString on null.
@@ -232,7 +231,7 @@ namespace SimilarFiles
         /// </summary>
         private void cboAQMax_SelectedIndexChanged(object sender, EventArgs e)
         {
-            AppNameKey.SetValue("AQMax", cboAQMax.Text);
+            Global.Common.SetConfig(Global.Common.LocalConnectionVDB.ConnectionString, "AQMax", cboAQMax.Text, false);
         }
 
         protected override void Dispose(bool disposing)

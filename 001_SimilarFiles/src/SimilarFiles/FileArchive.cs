@@ -34,6 +34,10 @@ namespace SimilarFiles
 
         public FileArchive(List<Tuple<string, string>> lShow )
         {
+            // Read before any resize, since each resize (autoscaling in InitializeComponent too)
+            // saves the current size over them.
+            object oWidth = AppNameKey.GetValue("FileArchiveFormWidth");
+            object oHeight = AppNameKey.GetValue("FileArchiveFormHeight");
             InitializeComponent();
             // Both collections are filled in the same order, so an index into one selects the
             // matching entry in the other.
@@ -45,10 +49,9 @@ namespace SimilarFiles
 
             // Restores the saved size only when a width is stored. The height is expected to be
             // stored alongside it.
-            if(Global.Common.NullToEmpty( AppNameKey.GetValue("FileArchiveFormWidth")) != "")
+            if(Global.Common.NullToEmpty(oWidth) != "")
             {
-                Width = Convert.ToInt32(AppNameKey.GetValue("FileArchiveFormWidth"));
-                Height = Convert.ToInt32(AppNameKey.GetValue("FileArchiveFormHeight"));
+                Size = new Size(Convert.ToInt32(oWidth), Convert.ToInt32(oHeight));
             }
         }
 

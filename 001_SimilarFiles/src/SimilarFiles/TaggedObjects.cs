@@ -45,15 +45,15 @@ namespace SimilarFiles
                     return;
                 }
                 string sKeywords = "";
-                sQuery = "TagString Like ('%";
+                sQuery = "(TagString Like '%";
                 for (int i = 0; i < aKeywords.Count; i++)
                 {
-                    sQuery = sQuery + aKeywords[i].Replace("'", "''") + "%'" +Conjunction+ "TagString Like ('%";
+                    sQuery = sQuery + aKeywords[i].Replace("'", "''") + "%'" +Conjunction+ "TagString Like '%";
                     sKeywords = sKeywords + aKeywords[i] + ",";
                 }
-                // Removes the last conjunction plus "TagString Like ('%" (18 characters), so 23
+                // Removes the last conjunction plus "TagString Like '%" (17 characters), so 22
                 // requires a 5-character conjunction such as " and ".
-                sQuery = sQuery.Substring(0, sQuery.Length - 23) + ")";
+                sQuery = sQuery.Substring(0, sQuery.Length - 22) + ")";
                 sKeywords=sKeywords.Substring(0, sKeywords.Length - 1);
             }
             string sError = "";
