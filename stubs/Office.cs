@@ -22,7 +22,7 @@ namespace Stubs
         internal readonly Dictionary<string, object> Pending = new Dictionary<string, object>();
         internal DocumentProperties(string path) { this.path = path; }
 
-        public DocumentProperty this[object name]
+        public object this[object name]
         {
             get => new DocumentProperty(this, Convert.ToString(name));
             set => Pending[Convert.ToString(name)] = value is DocumentProperty p ? p.Value : value;
