@@ -87,6 +87,13 @@ namespace FindAlike.Tests
                         seen.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f));
                         f.DialogResult = next < answers.Length ? answers[next++] : DialogResult.OK;
                     }
+                    // Other dialogs (BuyLicense) are closed, as their OK does.
+                    foreach (Form f in new List<Form>(Application.OpenForms.Cast()))
+                        if (f.Modal && f.GetType().FullName != "System.Windows.Forms.MessageBox+MessageBoxForm")
+                        {
+                            seen.Add(f.Text + ": " + f.Controls["lblStatus"]?.Text);
+                            f.Close();
+                        }
                 };
                 timer.Start();
                 action();

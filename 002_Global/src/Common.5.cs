@@ -399,7 +399,7 @@ namespace Global
 								{
 									LicenseDetails.Add("Cur Users", "");
 									LicenseDetails.Add("LicenseType", sLicenseType);
-									LicenseDetails.Add("Application Name", sDeets[3]);
+									LicenseDetails.Add("Application Name", sDeets[4]);
 									return "License OK";
 								}
 								else return "License is for command line operation only.";
@@ -433,7 +433,7 @@ namespace Global
 						LicenseDetails.Add("Cur Users", iUserCount.ToString());
 
 						LicenseDetails.Add("LicenseType", sLicenseType);
-						LicenseDetails.Add("Application Name", sDeets[3]);
+						LicenseDetails.Add("Application Name", sDeets[4]);
 						//Caption version 1.2 license key. Size == 5 if captionpro
 						if (sDeets.GetUpperBound(0) >= 5)
 						{
@@ -501,7 +501,7 @@ namespace Global
 						{
 							// Counts every 'Add Selected' row in the log, across all users.
 							int tagCount = RecordsInTable(sEnv, "UserLog", " where TagAction = 'Add Selected'");
-							if (sLicenseType == "2" && CallingProgram == "SetTags")
+							if (iLicenseType == 2 && CallingProgram == "SetTags")
 							{
 								if (tagCount > iDemoMaxTagsOrCaptions)
 								{
@@ -518,7 +518,7 @@ namespace Global
 							{
 								if (Common.RecordsInTable(sEnv, "UserLog", sWhereStr) > iDemoMaxTagsOrCaptions)
 								{
-									if (sLicenseType == "2" && CallingProgram == "SetTags")
+									if (iLicenseType == 2 && CallingProgram == "SetTags")
 									{
 										return "Demo license limit of " + iDemoMaxTagsOrCaptions + " captions applied exceeded.";
 									}

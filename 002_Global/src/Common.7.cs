@@ -239,7 +239,7 @@ namespace Global
             if (bCaptionPro) maxUsers = "25";
 
             string licType="2";
-            if (IsSetTags()) licType="8";
+            if (CallingProgram == "SetTags" && IsSetTags()) licType="8";
  
 
             // The licence string has the fields Demo;expiry;maxUsers;licType;program. The expiry

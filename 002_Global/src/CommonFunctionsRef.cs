@@ -758,8 +758,9 @@ namespace Global
                         LicenseDetails = null;
                         return; //Licensing incorrect, cannot continue.
                     }
-                    LicenseName = LicenseDetails["Company"];
-                    LicenseCode = LookupInteger(sLicenseConnection, "LicenseTypes", "License", LicenseDetails["LicenseType"], "ID");
+                    // CheckLicense's refusals come back before it adds these details.
+                    if (LicenseDetails.ContainsKey("Company")) LicenseName = LicenseDetails["Company"];
+                    if (LicenseDetails.ContainsKey("LicenseType")) LicenseCode = LookupInteger(sLicenseConnection, "LicenseTypes", "License", LicenseDetails["LicenseType"], "ID");
                     //Check for over-riding Special Demo license
                     string sResult2 = GetConfig(sLicenseConnection, "DemoLicenseCode", false);
                     if (sResult2 != "")

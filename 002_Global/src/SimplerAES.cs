@@ -6,7 +6,8 @@ namespace Global
 {
     /// <summary>
     /// AES string cipher with a key of its own. EncryptToUrl gives URL-safe Base64, which
-    /// DecryptFromUrl reads back; Decrypt reads plain Base64.
+    /// DecryptFromUrl reads back (an empty string, as an unset key reads, gives ""); Decrypt reads
+    /// plain Base64.
     /// </summary>
     public class SimplerAES
     {
@@ -33,6 +34,7 @@ namespace Global
 
         public string DecryptFromUrl(string encrypted)
         {
+            if (encrypted == "") return "";
             string s = encrypted.Replace('-', '+').Replace('_', '/');
             return Decrypt(s.PadRight(s.Length + (4 - s.Length % 4) % 4, '='));
         }
