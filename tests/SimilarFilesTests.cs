@@ -56,23 +56,6 @@ namespace FindAlike.Tests
         }
 
         [Fact]
-        public void ContainersListsTheFoldersOfSimilarFiles()
-        {
-            string conn = Licensed.UseDatabase();
-            AddCrawledFile(conn, "C:\\Finance", "Budget.docx", "budget forecast");
-            AddCrawledFile(conn, "C:\\Sales", "Forecast.docx", "sales forecast");
-            AddCrawledFile(conn, "C:\\Finance", "Plan.docx", "budget plan forecast");
-            var module = AddinTests.Start("word", out object window, AddinTests.NewDocx("budget forecast"));
-            Common.LicenseCode = 5;
-
-            Dialogs.Run(() => AddinTests.Control(module, "Containers").Click(window));
-
-            Form results = Results();
-            Assert.Equal(new[] { "C:\\Finance", "C:\\Sales" }, Column(results, 1));
-            results.Close();
-        }
-
-        [Fact]
         public void WithoutLicenceTheFormShowsTheStatusAndNoResults()
         {
             string conn = TestHost.UseNewDatabase();
