@@ -92,7 +92,7 @@ namespace Global
                 if (status != "OK")
                 {
                     var Ex = new Exception("Geolocation request failed -  " + status);
-                    LogError("GetLocationfromLatLong", Ex, status, "Error", bShowErrors, -1, Path.GetDirectoryName(file), Path.GetFileName(file));
+                    LogError("GetLocationfromLatLong", Ex, status, "Error", bShowErrors, -1, Path.GetFileName(file), Path.GetDirectoryName(file));
                     return "";
                 }
 
@@ -108,7 +108,7 @@ namespace Global
             {
                 // Network or parse errors are logged against the photo's folder and file name, and
                 // "" is returned.
-                LogError("GetAddressfromLatLong", Ex, "", "Error", bShowErrors, -1, Path.GetDirectoryName(file), Path.GetFileName(file));
+                LogError("GetAddressfromLatLong", Ex, "", "Error", bShowErrors, -1, Path.GetFileName(file), Path.GetDirectoryName(file));
                 return "";
             }
         }
@@ -297,12 +297,6 @@ namespace Global
                 string s = img.RawFormat.Guid.ToString();
                 string s2 = ImageFormat.Jpeg.Guid.ToString();
                 bool flag = img.RawFormat.Guid == ImageFormat.Jpeg.Guid;
-                if (!flag)
-                {
-                    s = s.Replace("caf", "cae");
-                    flag = (s == s2);
-
-                }
 
                 img.Dispose();
                 return flag;

@@ -74,10 +74,11 @@ namespace Global
                         int MaxIDFromTableInt = 0;
                         switch (sTable)
                         {
-                            // KeywordList IDs come from the in-memory KeywordIDMax counter, not
-                            // from a query. It is incremented before use, so if it holds 100 the
-                            // row gets 101 and the counter stays at 101 for the next insert.
+                            // KeywordList IDs come from the in-memory KeywordIDMax counter, started
+                            // from the table's maximum. It is incremented before use, so if it holds
+                            // 100 the row gets 101 and the counter stays at 101 for the next insert.
                             case "KeywordList":
+                                if (KeywordIDMax == 0) KeywordIDMax = MaxIDFromTable(ref sqlConnection, sTable, AutoIncField);
                                 KeywordIDMax = KeywordIDMax + 1;
                                 MaxIDFromTableInt = KeywordIDMax;
                                 break;
@@ -91,7 +92,7 @@ namespace Global
                         if (CounterField == "")
                         {
                             sqlCommand.CommandText = "Insert Into " + sTable +
-                                                     "(" + sField + "," + AutoIncField + ") Values (@Value," + MaxIDFromTableInt;
+                                                     "(" + sField + "," + AutoIncField + ") Values (@Value," + MaxIDFromTableInt + ")";
                         }
                         else
                         {

@@ -202,7 +202,7 @@ namespace Global
                         switch (sTable)
                         {
                             case "KeywordList":
-
+                                if (KeywordIDMax == 0) KeywordIDMax = MaxIDFromTable(ref sqlConnection, sTable, AutoIncField);
                                 KeywordIDMax++;
                                 iIDInserted  = KeywordIDMax;
 

@@ -53,9 +53,10 @@ namespace Norrovia
 		{
 			miEntryTypeAllowed = piEntryTypeAllowed;
 			if(System.IO.Path.IsPathRooted(psFile))
-				moStreamWriter = new StreamWriter(psFile,pbAppend);
+				msFile = psFile;
 			else
-				moStreamWriter = new StreamWriter(Path.Combine(Path.GetTempPath(),psFile),pbAppend);
+				msFile = Path.Combine(Path.GetTempPath(),psFile);
+			moStreamWriter = new StreamWriter(msFile,pbAppend);
 
 			moStreamWriter.AutoFlush = true;
 		}
@@ -140,6 +141,9 @@ namespace Norrovia
 								break;
 							case EntryType.Warning:
 								lsMessage += "[WARNING]";
+								break;
+							case EntryType.Success:
+								lsMessage += "[SUCCESS]";
 								break;
 							default:
 								lsMessage += "[UNDEFINED]";
