@@ -44,7 +44,7 @@ namespace K3COM
             var concepts = conceptSets[ConceptHandle - 1]
                 .Select(c => new { c.Key, Score = c.Value.Length == 0 ? 0 : (double)c.Value.Count(found.Contains) / c.Value.Length })
                 .Where(c => c.Score > 0 && c.Score >= ConceptThreshold);
-            return "<K3Results><Keywords>" + string.Concat(keywords.Select(k => "<Keyword>" + SecurityElement.Escape(k) + "</Keyword>")) +
+            return "<K3Results><Keywords>" + string.Concat(keywords.Select(k => "<String>" + SecurityElement.Escape(k) + "</String>")) +
                 "</Keywords><Concepts>" + string.Concat(concepts.Select(c => "<ConceptResult><Name>" + SecurityElement.Escape(c.Key) +
                 "</Name><Score>" + c.Score.ToString(System.Globalization.CultureInfo.InvariantCulture) + "</Score></ConceptResult>")) +
                 "</Concepts></K3Results>";
