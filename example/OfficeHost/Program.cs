@@ -50,8 +50,9 @@ namespace OfficeHost
             string pdftotext = Path.Combine(exeDir, "pdftotext.exe");
             if (!File.Exists(pdftotext) && File.Exists("/usr/bin/pdftotext"))
                 Mono.Unix.UnixFileSystemInfo.GetFileSystemEntry("/usr/bin/pdftotext").CreateSymbolicLink(pdftotext);
-            // Windows always has HKCU\Software\Classes; Mono's registry starts without it.
+            // Windows always has HKCU\Software\Classes and TEMP; Mono starts without them.
             Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\Classes");
+            if (Environment.GetEnvironmentVariable("TEMP") == null) Environment.SetEnvironmentVariable("TEMP", Path.GetTempPath());
             // Settings the FindAlike application's configuration screen writes.
             foreach (var setting in new[] { new[] { "TagMode", "All" }, new[] { "TagStore", "Metadata" }, new[] { "SearchStores", "All" }, new[] { "OfficeText", "False" } })
                 if (Common.AppNameKey.GetValue(setting[0]) == null) Common.AppNameKey.SetValue(setting[0], setting[1]);
