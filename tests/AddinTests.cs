@@ -18,8 +18,7 @@ namespace FindAlike.Tests
     {
         internal static string NewDocx(string text)
         {
-            Directory.CreateDirectory(TestHost.Dir);
-            string path = Path.Combine(TestHost.Dir, Guid.NewGuid().ToString("N") + ".docx");
+            string path = TestHost.NewPath(".docx");
             using (var doc = WordprocessingDocument.Create(path, WordprocessingDocumentType.Document))
             {
                 doc.AddMainDocumentPart().Document = new Document(new Body(new Paragraph(new Run(new Text(text)))));
@@ -30,8 +29,7 @@ namespace FindAlike.Tests
 
         internal static string NewXlsx(string text)
         {
-            Directory.CreateDirectory(TestHost.Dir);
-            string path = Path.Combine(TestHost.Dir, Guid.NewGuid().ToString("N") + ".xlsx");
+            string path = TestHost.NewPath(".xlsx");
             using (var doc = SpreadsheetDocument.Create(path, SpreadsheetDocumentType.Workbook))
             {
                 var book = doc.AddWorkbookPart();
@@ -45,8 +43,7 @@ namespace FindAlike.Tests
 
         internal static string NewPptx(string text)
         {
-            Directory.CreateDirectory(TestHost.Dir);
-            string path = Path.Combine(TestHost.Dir, Guid.NewGuid().ToString("N") + ".pptx");
+            string path = TestHost.NewPath(".pptx");
             using (var doc = PresentationDocument.Create(path, PresentationDocumentType.Presentation))
             {
                 var pres = doc.AddPresentationPart();

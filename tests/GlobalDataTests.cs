@@ -134,8 +134,7 @@ namespace FindAlike.Tests
 
         static string NewZip(string password, params string[] names)
         {
-            Directory.CreateDirectory(TestHost.Dir);
-            string zip = Path.Combine(TestHost.Dir, Guid.NewGuid().ToString("N") + ".zip");
+            string zip = TestHost.NewPath(".zip");
             using (var s = new ZipOutputStream(File.Create(zip)))
             {
                 if (password != "") s.Password = password;
@@ -152,13 +151,13 @@ namespace FindAlike.Tests
         [Fact]
         public void ZipFilesExtractTheirTextEntries()
         {
-            string outFolder = Path.Combine(TestHost.Dir, Guid.NewGuid().ToString("N"));
+            string outFolder = TestHost.NewPath("");
             Common.ExtractZipFile(NewZip("", "a.txt", "b.jpg", "sub/c.txt"), outFolder, "", "\\.txt$");
             Assert.Equal("text of a.txt", File.ReadAllText(Path.Combine(outFolder, "a.txt")));
             Assert.True(File.Exists(Path.Combine(outFolder, "sub", "c.txt")));
             Assert.False(File.Exists(Path.Combine(outFolder, "b.jpg")));
 
-            string locked = Path.Combine(TestHost.Dir, Guid.NewGuid().ToString("N"));
+            string locked = TestHost.NewPath("");
             Common.ExtractZipFile(NewZip("secret", "d.txt"), locked, "secret", "\\.txt$");
             Assert.Equal("text of d.txt", File.ReadAllText(Path.Combine(locked, "d.txt")));
             Common.ExtractZipFile(NewZip("secret", "e.txt"), locked, "wrong", "\\.txt$");

@@ -19,7 +19,7 @@ namespace FindAlike.Tests
 
         static string NewFolder()
         {
-            string dir = Path.Combine(TestHost.Dir, Guid.NewGuid().ToString("N"));
+            string dir = TestHost.NewPath("");
             Directory.CreateDirectory(dir);
             return dir;
         }

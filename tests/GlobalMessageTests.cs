@@ -23,8 +23,7 @@ namespace FindAlike.Tests
             Assert.True(Common.CallingArgsPresent());
             Common.AppNameKey.SetValue("WebApp", "True");
             Assert.True(Common.IsWebApp());
-            Common.sOutFile = Path.Combine(TestHost.Dir, Guid.NewGuid().ToString("N") + ".json");
-            Directory.CreateDirectory(TestHost.Dir);
+            Common.sOutFile = TestHost.NewPath(".json");
             try
             {
                 Assert.Empty(Dialogs.Run(() => Common.ShowUserMessage("{\"ok\":true}")));
@@ -50,8 +49,7 @@ namespace FindAlike.Tests
             Assert.Contains("  :indexed", w.ToString());
             Assert.DoesNotContain(".", Common.GetApplicationName());
 
-            Directory.CreateDirectory(TestHost.Dir);
-            string file = Path.Combine(TestHost.Dir, Guid.NewGuid().ToString("N") + ".log");
+            string file = TestHost.NewPath(".log");
             var log = new Norrovia.EventLog(file, false, Norrovia.EventLog.EntryType.Error | Norrovia.EventLog.EntryType.Success);
             Assert.Equal(file, log.File);
             log.WriteEntry("done", Norrovia.EventLog.EntryType.Success);

@@ -14,8 +14,7 @@ namespace FindAlike.Tests
     {
         static string MailFile(string subject, string body)
         {
-            Directory.CreateDirectory(TestHost.Dir);
-            string path = Path.Combine(TestHost.Dir, Guid.NewGuid().ToString("N") + ".txt");
+            string path = TestHost.NewPath(".txt");
             File.WriteAllText(path, subject + "\n" + body);
             return path;
         }

@@ -16,10 +16,16 @@ namespace FindAlike.Tests
 
         public static string Template => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FindAlike_Load.vdb5");
 
-        public static string NewDatabase()
+        /// <summary>A new file name in the tests' folder.</summary>
+        public static string NewPath(string ext)
         {
             Directory.CreateDirectory(Dir);
-            string file = Path.Combine(Dir, Guid.NewGuid().ToString("N") + ".vdb5");
+            return Path.Combine(Dir, Guid.NewGuid().ToString("N") + ext);
+        }
+
+        public static string NewDatabase()
+        {
+            string file = NewPath(".vdb5");
             File.Copy(Template, file);
             return "Data Source='" + file + "'";
         }

@@ -14,8 +14,7 @@ namespace FindAlike.Tests
     {
         static string NewFile(string ext, string text)
         {
-            Directory.CreateDirectory(TestHost.Dir);
-            string path = Path.Combine(TestHost.Dir, Guid.NewGuid().ToString("N") + ext);
+            string path = TestHost.NewPath(ext);
             File.WriteAllText(path, text);
             return path;
         }
