@@ -3,7 +3,8 @@
 CREATE TABLE Configuration (ID INTEGER PRIMARY KEY, [Name] NVARCHAR(500) NOT NULL, [Value] NVARCHAR(4000), Network BIT NOT NULL DEFAULT 0);
 INSERT INTO Configuration ([Name], [Value], Network) VALUES
  ('DBVersion', '3.6', 1), ('txtMaxWordCount', '200', 1), ('cboAutoTagThresh', '0.1', 0), ('AQMax', '10', 0),
- ('IfilterTextExtractorMaxCPU', '10000', 0), ('txtUnpackDataStore', '', 0), ('ClassifierLocation', '', 0), ('MachineName', '', 1);
+ ('IfilterTextExtractorMaxCPU', '10000', 0), ('txtUnpackDataStore', '', 0), ('ClassifierLocation', '', 0), ('MachineName', '', 1),
+ ('chkMailExcludeRegex', 'False', 0);
 
 CREATE TABLE LicenseTypes (ID INT PRIMARY KEY, License NVARCHAR(100));
 INSERT INTO LicenseTypes VALUES (0, 'Command Line'), (1, 'Desktop'), (2, 'Desktop Demo'), (3, 'Workgroup'), (4, 'Workgroup Pro'),

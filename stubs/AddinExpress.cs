@@ -13,10 +13,10 @@ using Outlook = Microsoft.Office.Interop.Outlook;
 namespace AddinExpress.MSO
 {
     [Flags]
-    public enum ADXOfficeHostApp { ohaNone = 0, ohaExcel = 1, ohaWord = 2, ohaOutlook = 4, ohaPowerPoint = 8 }
+    public enum ADXOfficeHostApp { ohaExcel = 1, ohaWord = 2, ohaOutlook = 4, ohaPowerPoint = 8 }
 
     [Flags]
-    public enum ADXRibbons { rbWord = 1, rbExcel = 2, rbPowerPoint = 4, rbOutExplorer = 8, rbOutMailRead = 16 }
+    public enum ADXRibbons { rbWord = 1, rbExcel = 2, rbPowerPoint = 4, rbOutExplorer = 8 }
 
     public delegate void ADXEvents_EventHandler(object sender, EventArgs e);
     public delegate void ADXRibbonOnAction_EventHandler(object sender, IRibbonControl control, bool pressed);

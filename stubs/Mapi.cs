@@ -27,8 +27,5 @@ namespace Global
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
     public class MapiMessage
     {
-        public int reserved;
-        public string subject;
-        public string noteText;
     }
 }

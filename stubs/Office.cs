@@ -10,7 +10,7 @@ using Stubs;
 
 namespace Microsoft.Office.Core
 {
-    public enum MsoTriState { msoTrue = -1, msoFalse = 0, msoCTrue = 1, msoTriStateToggle = -3, msoTriStateMixed = -2 }
+    public enum MsoTriState { msoTrue = -1, msoFalse = 0 }
 }
 
 namespace Stubs
@@ -45,9 +45,18 @@ namespace Stubs
             FullName = fullName;
             Properties = new DocumentProperties(fullName);
         }
-        public string FullName { get; }
-        internal DocumentProperties Properties { get; }
+        public string FullName { get; private set; }
+        internal DocumentProperties Properties { get; private set; }
         public void Save() => Properties.Save();
+
+        /// <summary>Saves the document as a new file, which it then stands for; the old file stays.</summary>
+        public void SaveAs(object FileName)
+        {
+            Save();
+            System.IO.File.Copy(FullName, Convert.ToString(FileName));
+            FullName = Convert.ToString(FileName);
+            Properties = new DocumentProperties(FullName);
+        }
     }
 
     public class DocumentProperty
@@ -62,7 +71,7 @@ namespace Stubs
 
 namespace Microsoft.Office.Interop.Word
 {
-    public enum WdSaveOptions { wdDoNotSaveChanges = 0, wdPromptToSaveChanges = -2, wdSaveChanges = -1 }
+    public enum WdSaveOptions { wdDoNotSaveChanges = 0 }
 
     public class _Application
     {
@@ -104,7 +113,6 @@ namespace Microsoft.Office.Interop.Word
     {
         readonly List<Paragraph> items;
         internal Paragraphs(string text) { items = text.TrimEnd('\r').Split('\r').Select(t => new Paragraph(t + "\r")).ToList(); }
-        public int Count => items.Count;
         public Paragraph this[int index] => items[index - 1];
         public IEnumerator GetEnumerator() => items.GetEnumerator();
     }

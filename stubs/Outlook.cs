@@ -11,7 +11,6 @@ using System.Linq;
 namespace Microsoft.Office.Interop.Outlook
 {
     public enum OlItemType { olMailItem = 0 }
-    public enum OlSaveAsType { olTXT = 0, olMSG = 3 }
 
     public class _Application
     {

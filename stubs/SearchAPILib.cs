@@ -30,25 +30,31 @@ namespace SearchAPILib
         internal CSearchQueryHelper(string catalog) { this.catalog = catalog; }
         public string QuerySelectColumns { get; set; } = "\"System.ItemUrl\"";
 
+        /// <summary>
+        /// AQS to SQL: "prop: value" with or without the space; "name:~ pattern" as a LIKE with * as
+        /// its wildcard; "store:" as the scope of all the other terms, which are grouped behind it.
+        /// </summary>
         public string GenerateSQLFromUserQuery(string pszQuery)
         {
-            var terms = new List<string>();
-            string join = "";
-            foreach (Match m in Regex.Matches(pszQuery ?? "", "(\\S+:)?(\"[^\"]*\"|\\([^)]*\\)|\\S+)"))
+            var scopes = new List<string>();
+            string terms = "", join = "";
+            foreach (Match m in Regex.Matches(pszQuery ?? "", "(?:(\\w+):\\s*(~?)\\s*)?(\"[^\"]*\"|\\([^)]*\\)|\\S+)"))
             {
                 string t = m.Value;
                 if (t == "AND" || t == "OR") { join = " " + t + " "; continue; }
-                string prop = m.Groups[1].Value.TrimEnd(':').ToLowerInvariant();
-                string value = m.Groups[2].Value.Trim('"', '(', ')').Replace("'", "''");
+                string prop = m.Groups[1].Value.ToLowerInvariant();
+                string value = m.Groups[3].Value.Trim('"', '(', ')').Replace("'", "''");
                 string cond;
-                if (prop == "store") cond = "SCOPE='" + (value == "mapi" ? "mapi:" : "file:") + "'";
-                else if (prop == "name") cond = "\"System.FileName\" LIKE '%" + value.TrimStart('~') + "%'";
+                if (prop == "store") { scopes.Add("SCOPE='" + (value == "mapi" ? "mapi:" : "file:") + "'"); continue; }
+                if (prop == "name") cond = "\"System.FileName\" LIKE '" + (m.Groups[2].Value == "~" ? Regex.Replace(value, "[\\[%_]", "[$0]").Replace('*', '%') : "%" + value + "%") + "'";
                 else if (prop == "keywords") cond = "CONTAINS(\"System.Keywords\",'\"" + value + "\"')";
                 else cond = "CONTAINS(*,'\"" + (prop == "" ? value : t.Replace("'", "''")) + "*\"')";
-                terms.Add((terms.Count == 0 ? "" : (join == "" ? " AND " : join)) + cond);
+                terms += (terms == "" ? "" : (join == "" ? " AND " : join)) + cond;
                 join = "";
             }
-            return "SELECT " + QuerySelectColumns + " FROM \"" + catalog + "\"..SCOPE() WHERE " + (terms.Count == 0 ? "1=1" : string.Concat(terms));
+            if (terms != "" && scopes.Count > 0) terms = "(" + terms + ")";
+            if (terms != "") scopes.Add(terms);
+            return "SELECT " + QuerySelectColumns + " FROM \"" + catalog + "\"..SCOPE() WHERE " + (scopes.Count == 0 ? "1=1" : string.Join(" AND ", scopes));
         }
     }
 }

@@ -12,7 +12,7 @@ using Mono.Data.Sqlite;
 
 namespace VistaDB
 {
-    public enum VistaDBType { NVarChar, Bit, Int, BigInt, DateTime, Float, NText }
+    public enum VistaDBType { NVarChar, Bit }
 }
 
 namespace VistaDB.Provider
@@ -35,7 +35,7 @@ namespace VistaDB.Provider
                 // VistaDB gives the connection string back in its own form, the path in double quotes.
                 connectionString = value == null || value == "" ? "" : "Data Source=\"" + file + "\"";
                 if (Path.DirectorySeparatorChar == '/') file = file.Replace('\\', '/');
-                Inner.ConnectionString = "Data Source=" + file + ";Version=3";
+                Inner.ConnectionString = "Data Source=" + file + ";Version=3;FailIfMissing=True";
             }
         }
 

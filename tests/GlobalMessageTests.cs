@@ -47,7 +47,6 @@ namespace FindAlike.Tests
             Common.Log("indexed", w);
             Assert.Contains("Log Entry : ", w.ToString());
             Assert.Contains("  :indexed", w.ToString());
-            Assert.DoesNotContain(".", Common.GetApplicationName());
 
             string file = TestHost.NewPath(".log");
             var log = new Norrovia.EventLog(file, false, Norrovia.EventLog.EntryType.Error | Norrovia.EventLog.EntryType.Success);

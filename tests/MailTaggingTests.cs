@@ -1,5 +1,4 @@
 using System;
-using System.Data;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -26,12 +25,8 @@ namespace FindAlike.Tests
             return AddinTests.Start("outlook", out explorer, mails);
         }
 
-        static string[] Tags(string conn, string subject)
-        {
-            string err = "";
-            DataTable rows = Common.GetFromDB(conn, "Select Tag from MailTags inner join Mail on Mail.MailID = MailTags.MailID where MailSubject = '" + subject + "' order by Tag", ref err);
-            return rows.Rows.Cast<DataRow>().Select(r => (string)r[0]).ToArray();
-        }
+        static string[] Tags(string conn, string subject) =>
+            TestHost.Column(conn, "Select Tag from MailTags inner join Mail on Mail.MailID = MailTags.MailID where MailSubject = @p0 order by Tag", subject).Cast<string>().ToArray();
 
         static string UseConceptSet(string conn)
         {
@@ -93,7 +88,7 @@ namespace FindAlike.Tests
         [Fact]
         public void ProcessIncomingTagsNewMailAfterTheDelayAndAtSyncEnd()
         {
-            string conn = TestHost.UseNewDatabase();
+            string conn = TestHost.FreshAddin();
             UseConceptSet(conn);
             Common.AppNameKey.SetValue("TagStore", "FileName");
             Common.AppNameKey.SetValue("ProcessIncoming", "False");

@@ -73,6 +73,27 @@ namespace FindAlike.Tests
         }
 
         [Fact]
+        public void TagSearchScopesAllTheTagsAsKeywordsOrFileNameMarkers()
+        {
+            TestHost.UseNewDatabase();
+            Common.AppNameKey.SetValue("TagMode", "All");
+            Common.AppNameKey.SetValue("SearchStores", "Files");
+            Common.AppNameKey.SetValue("TagStore", "Metadata");
+            var search = OpenAdvancedSearch();
+            Tick(search, "Finance", "HR");
+            Dialogs.Run(() => Find<Button>(search, "cmdTagSearch").PerformClick());
+            Assert.Equal("FROM \"SYSTEMINDEX\"..SCOPE() WHERE SCOPE='file:' AND (CONTAINS(\"System.Keywords\",'\"Finance\"') OR CONTAINS(\"System.Keywords\",'\"HR\"'))",
+                Common.AdvancedSearchQuery);
+
+            Common.AppNameKey.SetValue("TagStore", "FileName");
+            Tick(search, "Finance");
+            Dialogs.Run(() => Find<Button>(search, "cmdTagSearch").PerformClick());
+            Assert.Equal("FROM \"SYSTEMINDEX\"..SCOPE() WHERE SCOPE='file:' AND (\"System.FileName\" LIKE '%[[]%Finance%].%')", Common.AdvancedSearchQuery);
+            Common.AppNameKey.SetValue("TagStore", "Metadata");
+            CloseAll();
+        }
+
+        [Fact]
         public void AdvancedSearchRefusesAnEmptyQueryAndRemembersQueriesUpToAQMax()
         {
             string conn = TestHost.UseNewDatabase();
@@ -120,7 +141,7 @@ namespace FindAlike.Tests
         }
 
         [Fact]
-        public void FilesInArchivesListsTheArchivedResultsAndKeepsItsSize()
+        public void FilesInArchivesListsTheArchivedResultsOfSimilarFiles()
         {
             string conn = Licensed.UseDatabase();
             Common.SetConfig(conn, "txtUnpackDataStore", "C:\\Unpacked", false);
@@ -175,10 +196,12 @@ namespace FindAlike.Tests
             Find<Button>(search, "cmdTaggedDocs").PerformClick();
             tagged = Last<SimilarFiles.TaggedObjects>();
             Assert.Equal(new[] { "bob", "cat" }, Tags(tagged).OrderBy(u => u).ToArray());
+            Assert.Equal("HR,Projects", Find<TextBox>(tagged, "txtTags").Text);
 
             Find<ListView>(tagged, "lvTags").Items[0].Checked = true;
             Assert.Equal(new[] { "File tag data copied to clipboard" }, Dialogs.Run(() => Find<Button>(tagged, "cmdCopySel").PerformClick()).ToArray());
-            Assert.Contains("\tHR,Finance\t", Clipboard.GetText().Replace("Projects", "HR,Finance"));
+            Assert.Contains("\tHR,Finance\t", Clipboard.GetText());
+            Assert.Contains("\tProjects\t", Clipboard.GetText());
 
             Tick(search, "Projects", "HR");
             Common.RecordDelete(Common.sEnv, "UserLog");

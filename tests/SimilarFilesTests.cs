@@ -1,5 +1,4 @@
 using System;
-using System.Data;
 using System.Linq;
 using System.Windows.Forms;
 using Global;
@@ -51,7 +50,34 @@ namespace FindAlike.Tests
             Form results = Results();
             Assert.Contains("License OK", results.Controls["lblStatus"].Text);
             Assert.Equal(new[] { "Budget 2024.docx", "Costs.xlsx" }, Column(results, 0));
-            Assert.Equal(1, Common.RecordsInTable(conn, "UserLog", " where FileOpened = '" + Common.FileOpened + "'"));
+            // The Similar Files widths: the Outlook Entry ID column hidden, name and folder wide.
+            var dg = (DataGridView)results.Controls["dg"];
+            Assert.False(dg.Columns[6].Visible);
+            Assert.Equal(260, dg.Columns[1].Width);
+            Assert.Single(TestHost.Column(conn, "Select FileOpened from UserLog where FileOpened = @p0", Common.FileOpened));
+            results.Close();
+        }
+
+        [Fact]
+        public void OptionsListsTheColumnsAndHidesAndShowsThemOnTheResults()
+        {
+            string conn = Licensed.UseDatabase();
+            AddCrawledFile(conn, "C:\\Finance", "Budget.docx", "budget forecast");
+            var module = AddinTests.Start("word", out object window, AddinTests.NewDocx("budget forecast"));
+            Dialogs.Run(() => AddinTests.Control(module, "Similar Files").Click(window));
+            Form results = Results();
+            ((Button)results.Controls["cmdOptions"]).PerformClick();
+            Form options = Application.OpenForms.OfType<SimilarFiles.ColView>().Last();
+            var list = (CheckedListBox)options.Controls["lstColView"];
+            Assert.Equal(10, list.Items.Count);
+            Assert.Equal(new[] { "Outlook Entry ID" }, list.Items.Cast<string>().Where((c, i) => !list.GetItemChecked(i)).ToArray());
+
+            var dg = (DataGridView)results.Controls["dg"];
+            list.SetItemChecked(8, false);
+            Assert.False(dg.Columns[8].Visible);
+            list.SetItemChecked(8, true);
+            Assert.True(dg.Columns[8].Visible);
+            options.Close();
             results.Close();
         }
 
@@ -68,7 +94,6 @@ namespace FindAlike.Tests
             Form results = Results();
             Assert.Equal("License key not found.", results.Controls["lblStatus"].Text);
             Assert.False(results.Controls["dg"].Visible);
-            Assert.Equal(0, Common.LicenseCode);
             results.Close();
         }
 

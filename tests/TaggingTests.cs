@@ -58,7 +58,27 @@ namespace FindAlike.Tests
             string tagged = Path.Combine(Path.GetDirectoryName(xlsx), Path.GetFileNameWithoutExtension(xlsx) + "[!TS!,Finance,Projects].xlsx");
             Assert.True(File.Exists(tagged));
             Assert.False(File.Exists(xlsx));
+            // The open workbook was saved under the new name, so the next Tag works on it.
+            Assert.Equal(tagged, ((Microsoft.Office.Interop.Excel.Application)module.HostApplication).Workbooks.Single().FullName);
+            Dialogs.Run(() => AddinTests.Control(module, "Tag").Click(window));
+            Assert.Empty(Apply("HR"));
+            Assert.True(File.Exists(tagged.Replace("Projects]", "Projects,HR]")));
             Common.AppNameKey.SetValue("TagStore", "Metadata");
+        }
+
+        [Fact]
+        public void AddTagWithTheBoxEmptyIsRefused()
+        {
+            TestHost.UseNewDatabase();
+            var module = AddinTests.Start("word", out object window, AddinTests.NewDocx("Budget"));
+            Dialogs.Run(() => AddinTests.Control(module, "Tag").Click(window));
+            Form form = TagForm();
+            form.Controls["txtNewTag"].Text = "  ";
+            var shown = Dialogs.Run(() => ((Button)form.Controls["cmdAddTag"]).PerformClick());
+            Assert.Contains("No text for new tag entered", shown.Single());
+            Assert.Equal(new[] { "!TS!", "!AT!", "Finance", "HR", "Projects" },
+                ((ListView)form.Controls["lvTags"]).Items.Cast<ListViewItem>().Select(i => i.Text).ToArray());
+            form.Close();
         }
 
         [Fact]

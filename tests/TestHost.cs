@@ -30,22 +30,45 @@ namespace FindAlike.Tests
             return "Data Source='" + file + "'";
         }
 
-        /// <summary>Points Common at a new local database, as SetConnections does.</summary>
-        public static string UseNewDatabase()
+        /// <summary>Common as a newly loaded add-in has it, no connection open; the registry names a new database, as a user's has from an earlier run.</summary>
+        public static string FreshAddin()
         {
             string conn = NewDatabase();
             Common.ConfigVDB.Clear();
             Common.bDataSetCreated = false;
+            Common.sEnv = Common.sEnvNetwork = "";
+            Common.LocalConnectionVDB.Close();
+            Common.NetworkConnectionVDB.Close();
+            Common.AppNameKey.SetValue("LocalConnection", conn);
+            Common.AppNameKey.SetValue("NetworkConnection", conn);
+            return conn;
+        }
+
+        /// <summary>The first column of a query whose values are given as the parameters @p0, @p1, ...</summary>
+        public static List<object> Column(string conn, string sql, params object[] values)
+        {
+            var rows = new List<object>();
+            using (var db = new VistaDB.Provider.VistaDBConnection(conn))
+            {
+                db.Open();
+                var cmd = new VistaDB.Provider.VistaDBCommand(sql, db);
+                for (int i = 0; i < values.Length; i++) cmd.Parameters.AddWithValue("@p" + i, values[i]);
+                using (var reader = cmd.ExecuteReader())
+                    while (reader.Read()) rows.Add(reader.GetValue(0));
+            }
+            return rows;
+        }
+
+        /// <summary>Points Common at a new local database, as SetConnections does.</summary>
+        public static string UseNewDatabase()
+        {
+            string conn = FreshAddin();
             Common.sEnv = Common.sEnvNetwork = conn;
             Common.bLocalVista = Common.bNetworkVista = true;
-            Common.LocalConnectionVDB.Close();
             Common.LocalConnectionVDB.ConnectionString = conn;
-            Common.NetworkConnectionVDB.Close();
             Common.NetworkConnectionVDB.ConnectionString = conn;
             Common.LocalConnectionVDB.Open();
             Common.NetworkConnectionVDB.Open();
-            Common.AppNameKey.SetValue("LocalConnection", conn);
-            Common.AppNameKey.SetValue("NetworkConnection", conn);
             return conn;
         }
     }

@@ -521,7 +521,7 @@ namespace Global
         }
 
         /// <summary>
-        /// Checks run in this order: null name, illegal characters, the reserved markers, then an
+        /// Checks run in this order: null or empty name, illegal characters, the reserved markers, then an
         /// existing row with the same name and description. Each rejection logs the reason (or
         /// shows it when bShowErrors is set), resets the cursor and returns false.
         /// </summary>
@@ -531,7 +531,7 @@ namespace Global
             {
                 var err = new Exception();
 
-                if (sTagName == null)
+                if (string.IsNullOrEmpty(sTagName))
                 {
                     err = new Exception("No text for new tag entered");
                     LogError("Validate Tag", err, "", "Error", bShowErrors, -1);

@@ -1336,6 +1336,8 @@ namespace SimilarFiles
         {
             if (AppNameKey.GetValue("ProcessIncoming").ToString() == "False")
                 return;
+            if (Common.sEnv == "")
+                Common.SetConnections();
             Microsoft.Office.Interop.Outlook.NameSpace ns = null;
             object newMailObject = null;
             try

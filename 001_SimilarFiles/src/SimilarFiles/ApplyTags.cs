@@ -94,7 +94,14 @@ namespace SimilarFiles
                 string sExisting = Common.GetDocTagsFromName(ref sName, true);
                 string sAll = sExisting == "" ? sTags : Common.RemoveDupTags(sExisting.Substring("!TS!,".Length) + "," + sTags);
                 sFile = Path.Combine(Path.GetDirectoryName(sName), Path.GetFileNameWithoutExtension(sName) + "[!TS!," + sAll + "]" + Path.GetExtension(sName));
-                File.Move(sOld, sFile);
+                // Office keeps its open document locked: the live document is saved under the new name.
+                if (oDoc == null)
+                    File.Move(sOld, sFile);
+                else
+                {
+                    oDoc.GetType().InvokeMember("SaveAs", BindingFlags.InvokeMethod, null, oDoc, new object[] { sFile });
+                    File.Delete(sOld);
+                }
                 Common.WriteUserLog(sFile, sTags, "Add Selected");
             }
             lblStatus.Text = "Tags applied: " + sTags;
@@ -147,10 +154,11 @@ namespace SimilarFiles
             }
             foreach (string sTag in sTags.Split(','))
             {
-                if (Common.RecordsInTable(ref conn, "MailTags", " where MailID = " + Convert.ToInt32(oMailID), " Tag = '" + sTag + "'", true) > 0) continue;
-                cmd = new VistaDBCommand("Insert Into MailTags (MailID, Tag) Values (@MailID, @Tag)", conn);
+                cmd = new VistaDBCommand("Select Count(*) from MailTags where MailID = @MailID and Tag = @Tag", conn);
                 cmd.Parameters.AddWithValue("@MailID", Convert.ToInt32(oMailID));
                 cmd.Parameters.AddWithValue("@Tag", sTag);
+                if (Convert.ToInt32(cmd.ExecuteScalar()) > 0) continue;
+                cmd.CommandText = "Insert Into MailTags (MailID, Tag) Values (@MailID, @Tag)";
                 cmd.ExecuteNonQuery();
             }
             conn.Close();

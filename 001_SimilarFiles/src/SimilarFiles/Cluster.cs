@@ -80,6 +80,7 @@ namespace SimilarFiles
         /// </summary>
         public void SetText(string sText)
         {
+            SetColWidths();
             dg.Rows.Clear();
             if (!bLicensed || Common.Mode == Common.OpMode.WindowsSearch || sText.Trim() == "") return;
             string sProc = "";
@@ -159,7 +160,8 @@ namespace SimilarFiles
             {
                 string sFolder = Common.NullToEmpty(row.Cells[FolderCol].Value);
                 if (sFolder.StartsWith(Common.UnpackDataStore, StringComparison.OrdinalIgnoreCase))
-                    files.Add(Tuple.Create(Common.NullToEmpty(row.Cells[FileCol].Value), sFolder + "\\" + row.Cells[FileCol].Value));
+                    // In Containers mode a row is the folder itself.
+                    files.Add(Tuple.Create(Common.NullToEmpty(row.Cells[FileCol].Value), Common.Mode == Common.OpMode.Containers ? sFolder : sFolder + "\\" + row.Cells[FileCol].Value));
             }
             return files;
         }
@@ -189,7 +191,7 @@ namespace SimilarFiles
                 cmdAdvancedSearch_Click(sender, e);
         }
 
-        private void dg_CellContentDoubleClick(object sender, DataGridViewCellEventArgs e)
+        private void dg_CellDoubleClick(object sender, DataGridViewCellEventArgs e)
         {
             if (e.RowIndex >= 0)
                 Common.ShowFileFolder(dg, e, FileCol, FolderCol, OutlookEntryIDCol, ExtCol);
@@ -243,7 +245,7 @@ namespace SimilarFiles
             dg.SelectionMode = DataGridViewSelectionMode.FullRowSelect;
             foreach (string sColumn in new[] { "Name", "Folder", "Score", "Modified", "Keywords", "Tags", "Outlook Entry ID", "Ext", "Author", "Last Edited By" })
                 dg.Columns.Add(sColumn.Replace(" ", ""), sColumn);
-            dg.CellContentDoubleClick += new DataGridViewCellEventHandler(dg_CellContentDoubleClick);
+            dg.CellDoubleClick += new DataGridViewCellEventHandler(dg_CellDoubleClick);
             ClientSize = new System.Drawing.Size(714, 302);
             Controls.Add(lblStatus);
             Controls.Add(lblStoresToSearch);

@@ -34,6 +34,7 @@ namespace SimilarFiles
         private System.Windows.Forms.Label label1;
         private System.Windows.Forms.CheckedListBox checkedListBoxNetworkDB;
         private System.Windows.Forms.Label label3;
+        private System.Windows.Forms.CheckedListBox lstColView;
         private System.ComponentModel.IContainer components = null;
 
         Cluster r;
@@ -143,6 +144,12 @@ namespace SimilarFiles
                     radioTagNone.Checked = true;
                     break;
             }
+
+            // The results grid's columns, checked where the mode's width is positive.
+            Microsoft.Win32.RegistryKey ModeKey = AppNameKey.CreateSubKey(Global.Common.Mode.ToString());
+            DataGridView dg = (DataGridView)MyParent.Controls["dg"];
+            for (int i = 0; i < dg.Columns.Count; i++)
+                lstColView.Items.Add(dg.Columns[i].HeaderText, Convert.ToInt32(ModeKey.GetValue("Col" + i.ToString() + "Width", "160")) > 0);
 
             // Cleared last, so checks made during loading are not written back.
             Loading = false;
@@ -259,6 +266,7 @@ namespace SimilarFiles
             this.label1 = new System.Windows.Forms.Label();
             this.checkedListBoxNetworkDB = new System.Windows.Forms.CheckedListBox();
             this.label3 = new System.Windows.Forms.Label();
+            this.lstColView = new System.Windows.Forms.CheckedListBox();
             this.gpEmail.SuspendLayout();
             this.gpTag.SuspendLayout();
             this.SuspendLayout();
@@ -416,11 +424,22 @@ namespace SimilarFiles
             this.label3.Text = "Network Database Connections";
             this.label3.Visible = false;
             // 
+            // lstColView
+            // 
+            this.lstColView.CheckOnClick = true;
+            this.lstColView.FormattingEnabled = true;
+            this.lstColView.Location = new System.Drawing.Point(31, 105);
+            this.lstColView.Name = "lstColView";
+            this.lstColView.Size = new System.Drawing.Size(190, 174);
+            this.lstColView.TabIndex = 12;
+            this.lstColView.ItemCheck += new System.Windows.Forms.ItemCheckEventHandler(this.lstColView_ItemCheck);
+            // 
             // ColView
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(8F, 16F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.ClientSize = new System.Drawing.Size(249, 141);
+            this.ClientSize = new System.Drawing.Size(249, 291);
+            this.Controls.Add(this.lstColView);
             this.Controls.Add(this.checkedListBoxNetworkDB);
             this.Controls.Add(this.label3);
             this.Controls.Add(this.label1);

@@ -55,6 +55,7 @@ namespace SimilarFiles
                 // requires a 5-character conjunction such as " and ".
                 sQuery = sQuery.Substring(0, sQuery.Length - 22) + ")";
                 sKeywords=sKeywords.Substring(0, sKeywords.Length - 1);
+                txtTags.Text = sKeywords;
             }
             string sError = "";
             
