@@ -62,7 +62,12 @@ namespace FindAlike.Tests
             Assert.Equal(tagged, ((Microsoft.Office.Interop.Excel.Application)module.HostApplication).Workbooks.Single().FullName);
             Dialogs.Run(() => AddinTests.Control(module, "Tag").Click(window));
             Assert.Empty(Apply("HR"));
-            Assert.True(File.Exists(tagged.Replace("Projects]", "Projects,HR]")));
+            tagged = tagged.Replace("Projects]", "Projects,HR]");
+            Assert.True(File.Exists(tagged));
+            // A tag the name already holds leaves the file where it is.
+            Dialogs.Run(() => AddinTests.Control(module, "Tag").Click(window));
+            Assert.Empty(Apply("HR"));
+            Assert.True(File.Exists(tagged));
             Common.AppNameKey.SetValue("TagStore", "Metadata");
         }
 

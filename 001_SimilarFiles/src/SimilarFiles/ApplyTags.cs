@@ -95,7 +95,8 @@ namespace SimilarFiles
                 string sAll = sExisting == "" ? sTags : Common.RemoveDupTags(sExisting.Substring("!TS!,".Length) + "," + sTags);
                 sFile = Path.Combine(Path.GetDirectoryName(sName), Path.GetFileNameWithoutExtension(sName) + "[!TS!," + sAll + "]" + Path.GetExtension(sName));
                 // Office keeps its open document locked: the live document is saved under the new name.
-                if (oDoc == null)
+                if (sFile == sOld) { } // the name already holds every tag
+                else if (oDoc == null)
                     File.Move(sOld, sFile);
                 else
                 {

@@ -135,12 +135,12 @@ namespace SimilarFiles
             try
             {
                 using (var conn = new OleDbConnection("Provider=Search.CollatorDSO;Extended Properties='Application=Windows';"))
-                using (var cmd = new OleDbCommand("SELECT \"System.ItemNameDisplay\", \"System.ItemFolderPathDisplay\", \"System.DateModified\", \"System.Keywords\", \"System.ItemUrl\" " + sFrom, conn))
+                using (var cmd = new OleDbCommand("SELECT \"System.ItemNameDisplay\", \"System.ItemFolderPathDisplay\", \"System.DateModified\", \"System.Keywords\", \"System.ItemUrl\", \"System.Search.Rank\" " + sFrom, conn))
                 {
                     conn.Open();
                     using (OleDbDataReader reader = cmd.ExecuteReader())
                         while (reader.Read())
-                            dg.Rows.Add(reader[0], reader[1], "", reader[2], reader[3], "", "", System.IO.Path.GetExtension(Convert.ToString(reader[0])), "", "");
+                            dg.Rows.Add(reader[0], reader[1], reader[5], reader[2], reader[3], "", "", System.IO.Path.GetExtension(Convert.ToString(reader[0])), "", "");
                 }
                 lblStatus.Text = dg.Rows.Count + " items found";
             }
