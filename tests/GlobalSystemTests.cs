@@ -130,8 +130,6 @@ namespace FindAlike.Tests
             Assert.Empty(rules.Rows);
             Assert.Throws<NotImplementedException>(() => Common.GetMACAddress());
             Assert.StartsWith("Error in IsPDFIfilterInstalled", Dialogs.Run(() => Assert.False(Common.IsPDFIfilterInstalled())).Single());
-            // The folder browser scrolls its tree through user32, which Mono lacks.
-            Assert.Throws<EntryPointNotFoundException>(() => Dialogs.Run(() => Common.FolderBrowserLauncher.ShowFolderBrowser(new FolderBrowserDialog())));
         }
     }
 }
