@@ -180,24 +180,25 @@ namespace Microsoft.Office.Interop.Excel
         public void Close(object SaveChanges, object Filename, object RouteWorkbook) => owner.Remove(this);
     }
 
-    /// <summary>The workbook's text as one sheet of one row, a cell a word.</summary>
+    /// <summary>The workbook's worksheets, each one row, a cell a word.</summary>
     public class Sheets
     {
         readonly Workbook book;
         internal Sheets(Workbook book) { this.book = book; }
-        public int Count => 1;
-        public object this[object index] => new Worksheet(book);
+        public int Count => OpenXmlText.SheetCount(book.FullName);
+        public object this[object index] => new Worksheet(book, Convert.ToInt32(index));
     }
 
     public class Worksheet
     {
-        internal Worksheet(Workbook book) { Parent = book; }
+        readonly int index;
+        internal Worksheet(Workbook book, int index) { Parent = book; this.index = index; }
         public object Parent { get; }
         public Range UsedRange
         {
             get
             {
-                var words = OpenXmlText.Read(((Workbook)Parent).FullName).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                var words = OpenXmlText.Read(((Workbook)Parent).FullName, index).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 var cells = new object[1, Math.Max(1, words.Length)];
                 for (int i = 0; i < words.Length; i++) cells[0, i] = words[i];
                 return new Range(cells);

@@ -23,7 +23,8 @@ namespace Stubs
             return "text";
         }
 
-        public static string Read(string path)
+        /// <summary>The file's text; for a workbook, of one worksheet (1-based) or, with 0, of all.</summary>
+        public static string Read(string path, int sheet = 0)
         {
             switch (Kind(path))
             {
@@ -36,7 +37,7 @@ namespace Stubs
                     {
                         var shared = d.WorkbookPart.SharedStringTablePart?.SharedStringTable.Elements<DocumentFormat.OpenXml.Spreadsheet.SharedStringItem>().Select(s => s.InnerText).ToArray();
                         var sb = new StringBuilder();
-                        foreach (var ws in d.WorkbookPart.WorksheetParts)
+                        foreach (var ws in d.WorkbookPart.WorksheetParts.Where((w, i) => sheet == 0 || i == sheet - 1))
                             foreach (var c in ws.Worksheet.Descendants<DocumentFormat.OpenXml.Spreadsheet.Cell>())
                             {
                                 string v = c.CellValue?.Text ?? c.InnerText;
@@ -54,6 +55,12 @@ namespace Stubs
                 default:
                     return File.ReadAllText(path);
             }
+        }
+
+        public static int SheetCount(string path)
+        {
+            using (var d = SpreadsheetDocument.Open(path, false))
+                return d.WorkbookPart.WorksheetParts.Count();
         }
 
         /// <summary>The text of each shape on each slide, slides in order.</summary>

@@ -27,16 +27,17 @@ namespace FindAlike.Tests
             return path;
         }
 
-        internal static string NewXlsx(string text)
+        /// <summary>A workbook with a worksheet for each text, a cell a word.</summary>
+        internal static string NewXlsx(params string[] texts)
         {
             string path = TestHost.NewPath(".xlsx");
             using (var doc = SpreadsheetDocument.Create(path, SpreadsheetDocumentType.Workbook))
             {
                 var book = doc.AddWorkbookPart();
-                book.Workbook = new S.Workbook(new S.Sheets(new S.Sheet { Id = "rSheet", SheetId = 1, Name = "Sheet1" }));
-                var sheet = book.AddNewPart<WorksheetPart>("rSheet");
-                sheet.Worksheet = new S.Worksheet(new S.SheetData(new S.Row(text.Split(' ').Select(w =>
-                    new S.Cell { DataType = S.CellValues.InlineString, InlineString = new S.InlineString(new S.Text(w)) }))));
+                book.Workbook = new S.Workbook(new S.Sheets(texts.Select((t, i) => new S.Sheet { Id = "rSheet" + i, SheetId = (uint)i + 1, Name = "Sheet" + (i + 1) })));
+                for (int i = 0; i < texts.Length; i++)
+                    book.AddNewPart<WorksheetPart>("rSheet" + i).Worksheet = new S.Worksheet(new S.SheetData(new S.Row(texts[i].Split(' ').Select(w =>
+                        new S.Cell { DataType = S.CellValues.InlineString, InlineString = new S.InlineString(new S.Text(w)) }))));
             }
             return path;
         }

@@ -54,6 +54,13 @@ namespace FindAlike.Tests
             Assert.True(Common.FieldExists(vdb, "Folders", "FolderName"));
             Assert.True(Common.RecordDelete(conn, "Folders", "FolderName", "A"));
             Assert.Equal(3, Common.RecordsInTable(conn, "Folders"));
+
+            // A date is stored as a date whatever the culture writes it as.
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-GB");
+            try { Assert.True(Common.RecordInsert(ref vdb, "UserLog", "ActionDate", new DateTime(2026, 1, 20, 10, 0, 0))); }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+            Assert.Equal(new DateTime(2026, 1, 20, 10, 0, 0), Common.GetFromDB(ref vdb, "Select ActionDate from UserLog", ref err).Rows[0][0]);
         }
 
         [Fact]
@@ -68,9 +75,17 @@ namespace FindAlike.Tests
             var shown = Dialogs.Run(() =>
             {
                 Assert.Equal(-1, Common.RecordsInTable(conn, "NoSuchTable", "", "", false));
-                Assert.Equal(0, Common.MaxIDFromTable(conn, "NoSuchTable", "ID"));
+                Assert.Equal(-1, Common.MaxIDFromTable(conn, "NoSuchTable", "ID"));
                 Assert.True(Common.ExecuteScript(vdb, "Insert Into NoSuchTable (A) Values (1)"));
             });
+            Assert.Equal(0, Common.MaxIDFromTable(conn, "Folders", "FolderID"));
+
+            // A database without Configuration gives no setting.
+            string empty = TestHost.NewPath(".vdb5");
+            File.WriteAllBytes(empty, new byte[0]);
+            var noConfig = new VistaDBConnection("Data Source='" + empty + "'");
+            Common.ConfigVDB.Clear();
+            Assert.Equal("", Common.GetConfig(ref noConfig, "DBVersion"));
         }
 
         [Fact]
@@ -84,6 +99,12 @@ namespace FindAlike.Tests
             DataTable rows = Common.GetFromDB(ref vdb, "Select ErrorText, ErrorEvent, ExceptionMessage, ErrorType from Errors", ref err);
             Assert.Single(rows.Rows);
             Assert.Equal(new object[] { "Disk full", "Saving index", "No space", "Error" }, rows.Rows[0].ItemArray);
+
+            // DeployDebug shows the details of an exception never thrown too.
+            Common.AppNameKey.SetValue("DeployDebug", "True");
+            try { shown = Dialogs.Run(() => Common.LogError("Disk full", new IOException("No space"), "Saving index", "Error", false)); }
+            finally { Common.AppNameKey.DeleteValue("DeployDebug"); }
+            Assert.EndsWith("No space", Assert.Single(shown));
         }
 
         [Fact]

@@ -51,6 +51,12 @@ namespace FindAlike.Tests
                 var merged = new List<QueryItem>();
                 Common.LoadFiles2(a, b, a + "Merged", new ComboBox(), merged, 2);
                 Assert.Equal(new[] { "new", "shared" }, merged.Select(q => q.Item).ToArray());
+
+                // A month-first culture keeps each date as it is.
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+                Common.SaveFiles(b, new List<QueryItem> { new QueryItem("late", new DateTime(2026, 1, 20, 10, 0, 0)) }, 5);
+                Common.LoadFiles2(a + "None", b, b + "Merged", new ComboBox(), merged, 2);
+                Assert.Equal(new DateTime(2026, 1, 20, 10, 0, 0), merged.Single().ItemDate);
             }
             finally { Thread.CurrentThread.CurrentCulture = culture; }
         }
@@ -108,11 +114,18 @@ namespace FindAlike.Tests
             Assert.Equal("forecast", Common.LookupString(ref vdb, "SearchSynonyms", "Keyword", "budget", "Synonym"));
 
             Common.RunQuery(ref vdb, "Insert Into Files (IndexID, Name, KeywordsText) Values (1, 'a.docx', ',budget,costs,plan,')", ref err);
+            Common.RunQuery(ref vdb, "Insert Into Files (IndexID, Name) Values (1, 'no keywords.docx')", ref err);
             Common.RunQuery(ref vdb, "Insert Into FileKeywords (IndexID, ID, Seq, Keyword) Values (9, 9, 0, 'stale')", ref err);
             Common.LocalConnectionVDB.Open();
             Common.FillFileKeywords(vdb, new Label());
             DataTable rows = Common.GetFromDB(ref vdb, "Select Seq, Keyword from FileKeywords Order By Seq", ref err);
             Assert.Equal(new[] { "budget", "costs", "plan" }, rows.Rows.Cast<DataRow>().Select(r => (string)r["Keyword"]).ToArray());
+
+            // A failed read of Files leaves FileKeywords as it is.
+            string empty = TestHost.NewPath(".vdb5");
+            File.WriteAllBytes(empty, new byte[0]);
+            Assert.StartsWith("Error getting data from Files table", Dialogs.Run(() => Common.FillFileKeywords(new VistaDBConnection("Data Source='" + empty + "'"), new Label())).Single());
+            Assert.Equal(3, Common.RecordsInTable(conn, "FileKeywords"));
         }
 
         [Fact]

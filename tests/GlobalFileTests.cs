@@ -138,6 +138,8 @@ namespace FindAlike.Tests
             Common.NetworkMachineName = "HOST";
             Assert.Equal("\\\\HOST\\Docs\\Sub\\a.docx", Common.ShowAsShare("C:\\Data\\Sub\\a.docx"));
             Assert.Equal("D:\\Other\\a.docx", Common.ShowAsShare("D:\\Other\\a.docx"));
+            Assert.Equal("\\\\HOST\\Docs", Common.ShowAsShare("C:\\Data"));
+            Assert.Equal("C:\\Data2\\a.docx", Common.ShowAsShare("C:\\Data2\\a.docx"));
         }
 
         [Fact]

@@ -55,6 +55,7 @@ namespace FindAlike.Tests
             Assert.Equal("900150983CD24FB0D6963F7D28E17F72", Common.CalculateMD5Hash("abc"));
             Assert.Equal(new[] { "a", "b" }, Common.ToStringArray(new[] { "a", "b" }));
             Assert.Equal(new[] { "7" }, Common.ToStringArray(7));
+            Assert.Equal(new[] { "C:\\FindAlike" }, Common.ToStringArray("C:\\FindAlike"));
             Assert.Empty(Common.ToStringArray(null));
             Assert.Equal(new[] { "" }, Common.ToStringArray(new string[2]));
             Assert.True(Common.ArrayNotNullorEmpty(new[] { "a" }));

@@ -33,6 +33,15 @@ namespace FindAlike.Tests
             Assert.StartsWith("ChangeDB35to36", Assert.Single(shown));
             Common.ConfigVDB.Clear();
             Assert.Equal("3.5", Common.GetConfig(conn, "DBVersion"));
+
+            // A SQL Server database names no file to wait for: its step runs and reports the refusal.
+            shown = Dialogs.Run(() =>
+            {
+                var upgrade = System.Threading.Tasks.Task.Run(() => Common.TransformDB(RefusedServer, "3.5", "3.6"));
+                for (int i = 0; i < 600 && !upgrade.IsCompleted; i++) { Application.DoEvents(); Thread.Sleep(100); }
+                Assert.True(upgrade.IsCompleted);
+            });
+            Assert.StartsWith("ChangeDB35to36", Assert.Single(shown));
         }
 
         [Fact]
@@ -79,10 +88,10 @@ namespace FindAlike.Tests
             listener.Start();
             var server = new Thread(() =>
             {
-                for (int i = 0; i < 2; i++)
+                for (int i = 0; i < 3; i++)
                 {
                     var ctx = listener.GetContext();
-                    ctx.Response.StatusCode = ctx.Request.HttpMethod == "HEAD" && ctx.Request.Url.AbsolutePath == "/manual.pdf" ? 200 : 404;
+                    ctx.Response.StatusCode = ctx.Request.HttpMethod == "HEAD" && ctx.Request.RawUrl.Split('?')[0] == "/manual.pdf" ? 200 : 404;
                     ctx.Response.Close();
                 }
             });
@@ -91,6 +100,7 @@ namespace FindAlike.Tests
             {
                 Assert.True(Common.RemoteURLExists("http://127.0.0.1:" + port + "/manual.pdf"));
                 Assert.False(Common.RemoteURLExists("http://127.0.0.1:" + port + "/missing.pdf"));
+                Assert.True(Common.RemoteURLExists("http://127.0.0.1:" + port + "/manual.pdf?page=2"));
                 Assert.True(server.Join(5000));
             }
             finally { listener.Close(); }

@@ -90,7 +90,8 @@ namespace FindAlike.Tests
         {
             string conn = TestHost.FreshAddin();
             UseConceptSet(conn);
-            Common.AppNameKey.SetValue("TagStore", "FileName");
+            // The tag store never configured.
+            Common.AppNameKey.DeleteValue("TagStore", false);
             Common.AppNameKey.SetValue("ProcessIncoming", "False");
             var module = StartOutlook(out object explorer);
             var box = (AddinExpress.MSO.ADXRibbonCheckBox)AddinTests.Control(module, "Process Incoming");

@@ -198,10 +198,10 @@ namespace FindAlike.Tests
             Assert.Equal(new[] { "bob", "cat" }, Tags(tagged).OrderBy(u => u).ToArray());
             Assert.Equal("HR,Projects", Find<TextBox>(tagged, "txtTags").Text);
 
-            Find<ListView>(tagged, "lvTags").Items[0].Checked = true;
+            Find<ListView>(tagged, "lvTags").Items.Cast<ListViewItem>().Single(i => i.Text == "bob").Checked = true;
             Assert.Equal(new[] { "File tag data copied to clipboard" }, Dialogs.Run(() => Find<Button>(tagged, "cmdCopySel").PerformClick()).ToArray());
             Assert.Contains("\tHR,Finance\t", Clipboard.GetText());
-            Assert.Contains("\tProjects\t", Clipboard.GetText());
+            Assert.DoesNotContain("\tProjects\t", Clipboard.GetText());
 
             Tick(search, "Projects", "HR");
             Common.RecordDelete(Common.sEnv, "UserLog");

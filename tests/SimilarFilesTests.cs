@@ -28,6 +28,24 @@ namespace FindAlike.Tests
             vdb.Close();
         }
 
+        [Fact]
+        public void SimilarFilesReadsEveryWorksheet()
+        {
+            string conn = Licensed.UseDatabase();
+            AddCrawledFile(conn, "C:\\Finance", "Budget 2024.docx", "budget forecast marketing department budget costs");
+            AddCrawledFile(conn, "C:\\Staff", "Salaries.xlsx", "salaries");
+            var module = AddinTests.Start("excel", out object window, AddinTests.NewXlsx("Quarterly budget forecast", "salaries"));
+
+            // The text read from Excel itself, sheet by sheet.
+            Common.AppNameKey.SetValue("OfficeText", "True");
+            try { Dialogs.Run(() => AddinTests.Control(module, "Similar Files").Click(window)); }
+            finally { Common.AppNameKey.SetValue("OfficeText", "False"); }
+
+            Form results = Results();
+            Assert.Equal(new[] { "Budget 2024.docx", "Salaries.xlsx" }, Column(results, 0).OrderBy(n => n).ToArray());
+            results.Close();
+        }
+
         static Form Results() => Application.OpenForms.Cast<Form>().Last(f => f is SimilarFiles.Cluster);
 
         static string[] Column(Form results, int column) =>

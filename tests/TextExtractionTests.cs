@@ -87,7 +87,11 @@ namespace FindAlike.Tests
                     new DocumentFormat.OpenXml.ExtendedProperties.Company("Lantern Ltd"));
             }
             Assert.Equal("Lantern Ltd", Common.WDRetrieveAppProperty(docx, "Company"));
+            var saved = new DateTime(2020, 1, 1);
+            File.SetLastWriteTime(docx, saved);
             Assert.Equal("Ann Author", Common.WDRetrieveCoreProperty(docx, "dc:creator"));
+            // Reading leaves the document unwritten.
+            Assert.Equal(saved, File.GetLastWriteTime(docx));
             Assert.Equal("Bob Editor", Common.GetDocProperty(docx, "Last Modified By"));
             string xlsx = AddinTests.NewXlsx("Text"), pptx = AddinTests.NewPptx("Text");
             foreach (string file in new[] { xlsx, pptx })

@@ -42,7 +42,10 @@ namespace Global
             string sSQL = "Select IndexID,ID,KeywordsText from Files Order By ID";
             DataTable Rows = GetFromDB(ref SQLConnection, sSQL, ref sErrMsg);
             if (sErrMsg != "")
+            {
                 LogError("Error getting data from Files table", e, sErrMsg, "Error", true, -1);
+                return;
+            }
             System.Data.SqlClient.SqlCommand cmd = new System.Data.SqlClient.SqlCommand();
             cmd.CommandText = "Delete from FileKeywords";
             cmd.Connection = LocalConnection;
@@ -53,8 +56,7 @@ namespace Global
             {
 
                 String sKeywords = Row.Field<String>("KeywordsText");
-                // A null KeywordsText passes this test and makes Split throw.
-                if (sKeywords != "")
+                if (!String.IsNullOrEmpty(sKeywords))
                 {
                     String[] KeywordArray = sKeywords.Split(',');
                     for (int ii = 1; ii < KeywordArray.GetUpperBound(0); ii++)
@@ -453,9 +455,8 @@ namespace Global
         {
             string retValue = string.Empty;
 
-            // Opened with write access, so this fails on read-only files or files locked by
-            // another program.
-            using (WordprocessingDocument document = WordprocessingDocument.Open(docName, true))
+            // Opened read-only, as the property is only read.
+            using (WordprocessingDocument document = WordprocessingDocument.Open(docName, false))
             {
                 CoreFilePropertiesPart part = document.CoreFilePropertiesPart;
 
@@ -751,7 +752,7 @@ namespace Global
                     ManagementBaseObject result = (ManagementBaseObject)o.InvokeMethod("GetSecurityDescriptor", null, new InvokeMethodOptions());
                     ManagementBaseObject descriptor = (ManagementBaseObject)result["Descriptor"];
                     ManagementBaseObject[] dacl = (ManagementBaseObject[])descriptor["DACL"];
-                    foreach (ManagementBaseObject ace in dacl)
+                    foreach (ManagementBaseObject ace in dacl ?? new ManagementBaseObject[0])
                     {
                         ManagementBaseObject trustee = (ManagementBaseObject)ace["Trustee"];
                         DataRow row = dt.NewRow();
@@ -861,7 +862,7 @@ namespace Global
             {
                 String FileText = File.ReadAllText(sFile);
 
-                RichTextBox box = new RichTextBox() { Rtf = FileText };
+                using RichTextBox box = new RichTextBox() { Rtf = FileText };
 
                 rtfText = box.Text;
             }

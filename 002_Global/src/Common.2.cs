@@ -161,12 +161,12 @@ namespace Global
             {
                 // Get the top stack frame
                 var frame = st.GetFrame(0);
-                // Get the line number from the stack frame
-                int line = frame.GetFileLineNumber();
+                // Get the line number from the stack frame; an exception never thrown has none
+                int line = frame?.GetFileLineNumber() ?? 0;
 
                 // The text gathers the caller's message, the event, the full trace, the top frame,
                 // the line number and the exception message.
-                string sMessage = ErrorMessage + " " + ErrorEvent  + "\r\n" + st.ToString() + "\r\n" + frame.ToString()  + "\r\n" + line.ToString() + "\r\n" + Ex.Message;       
+                string sMessage = ErrorMessage + " " + ErrorEvent  + "\r\n" + st.ToString() + "\r\n" + frame?.ToString()  + "\r\n" + line.ToString() + "\r\n" + Ex.Message;       
 
                 // Communication via the WebApi
                 if (CallingArgs != null && AppNameKey.GetValue("WebApp") != null)
@@ -533,9 +533,10 @@ namespace Global
 
                         using (VistaDBCommand command = new VistaDBCommand(queryString, LocalConnectionVDB))
                         {
-                            // Opens the shared LocalConnectionVDB or NetworkConnectionVDB. The
-                            // using block disposes only the command, not the shared connection.
-                            command.Connection.Open();
+                            // Opens the shared LocalConnectionVDB or NetworkConnectionVDB unless it
+                            // is open. The using block disposes only the command, not the shared
+                            // connection.
+                            if (command.Connection.State != ConnectionState.Open) command.Connection.Open();
                             command.CommandTimeout = GetTimeout();
                             using (VistaDBDataReader reader = command.ExecuteReader())
                             {
@@ -549,7 +550,7 @@ namespace Global
                     {
                         using (VistaDBCommand command = new VistaDBCommand(queryString, NetworkConnectionVDB))
                         {
-                            command.Connection.Open();
+                            if (command.Connection.State != ConnectionState.Open) command.Connection.Open();
                             command.CommandTimeout = GetTimeout();
                             command.ExecuteNonQuery();
                             using (VistaDBDataReader reader = command.ExecuteReader())
@@ -761,9 +762,12 @@ namespace Global
             {
                 string exception = "";
                 DataTable dtConfigs = GetFromDB(ref connection, "Select [Name],[Value] from Configuration", ref exception);
-                foreach (DataRow row in dtConfigs.Rows)
+                if (dtConfigs != null)
                 {
-                    ConfigVDB.Add(row[0].ToString(), row[1].ToString());
+                    foreach (DataRow row in dtConfigs.Rows)
+                    {
+                        ConfigVDB.Add(row[0].ToString(), row[1].ToString());
+                    }
                 }
             }
             VistaDBCommand cmdReg = new VistaDBCommand("Select [Value] from Configuration where [Name] = @Name", connection);
@@ -875,8 +879,8 @@ namespace Global
                     if (File.Exists(sFileName) == false)
                         return "";
                     VistaDBConnection connection = new VistaDBConnection();
-                    // bNewConnection makes a private connection that is disposed after a
-                    // successful read. Otherwise the shared local or network connection is reused
+                    // bNewConnection makes a private connection that is disposed after the
+                    // read. Otherwise the shared local or network connection is reused
                     // and left open.
                     if (bNewConnection)
                     {
@@ -945,13 +949,14 @@ namespace Global
                     finally
                     {
                         if (cmdReg != null) cmdReg.Dispose();
+                        if (bNewConnection) connection.Dispose();
                     }
                 }
             }
                 else
                 {
-                    // On SQL Server a fresh connection is always opened and disposed after a
-                    // successful read.
+                    // On SQL Server a fresh connection is always opened and disposed after the
+                    // read.
                     SqlConnection connection = new SqlConnection();
                     try
                     {
@@ -989,6 +994,7 @@ namespace Global
                     finally
                     {
                         if (cmdReg != null) cmdReg.Dispose();
+                        connection.Dispose();
                     }
                 }
             }

@@ -194,8 +194,8 @@ namespace Global
                     if (newvalue is Boolean)
                     {
                         sqlCommand = new SqlCommand(
-                            "Update [" + sTable + "] Set [" + UpdateField + "] = " + Convert.ToBoolean(newvalue) +
-                                                    " where [" + sField + "] = " +Convert.ToInt32(value), SQLConnection);
+                            "Update [" + sTable + "] Set [" + UpdateField + "] = '" + Convert.ToBoolean(newvalue) +
+                                                    "' where [" + sField + "] = " +Convert.ToInt32(value), SQLConnection);
                     }
                 }
                 if (value is string)
@@ -222,8 +222,8 @@ namespace Global
                     if (newvalue is Boolean)
                     {
                         sqlCommand = new SqlCommand(
-                            "Update [" + sTable + "] Set [" + UpdateField + "] = " + Convert.ToBoolean(newvalue) +
-                                                    " where [" + sField + "] = @Value", SQLConnection);
+                            "Update [" + sTable + "] Set [" + UpdateField + "] = '" + Convert.ToBoolean(newvalue) +
+                                                    "' where [" + sField + "] = @Value", SQLConnection);
                     }
                 }
 
@@ -251,8 +251,8 @@ namespace Global
                     if (newvalue is Boolean)
                     {
                         sqlCommand = new SqlCommand(
-                            "Update [" + sTable + "] Set [" + UpdateField + "] = " + Convert.ToBoolean(newvalue) +
-                                                    " where [" + sField + "] = '" +Convert.ToDateTime(value).ToString("yyyy-MM-dd HH:mm:ss") + "'", SQLConnection);
+                            "Update [" + sTable + "] Set [" + UpdateField + "] = '" + Convert.ToBoolean(newvalue) +
+                                                    "' where [" + sField + "] = '" +Convert.ToDateTime(value).ToString("yyyy-MM-dd HH:mm:ss") + "'", SQLConnection);
                     }
                 }
                 if (value is Boolean)
@@ -274,13 +274,13 @@ namespace Global
                     {
                         sqlCommand = new SqlCommand(
                             "Update [" + sTable + "] Set [" + UpdateField + "] = " + Convert.ToInt32(newvalue) +
-                                                    " where [" + sField + "] = " + Convert.ToBoolean(value), SQLConnection);
+                                                    " where [" + sField + "] = '" + Convert.ToBoolean(value) + "'", SQLConnection);
                     }
                     if (newvalue is Boolean)
                     {
                         sqlCommand = new SqlCommand(
-                            "Update [" + sTable + "] Set [" + UpdateField + "] = " + Convert.ToBoolean(newvalue) +
-                                                    " where [" + sField + "] = " + Convert.ToBoolean(value), SQLConnection);
+                            "Update [" + sTable + "] Set [" + UpdateField + "] = '" + Convert.ToBoolean(newvalue) +
+                                                    "' where [" + sField + "] = '" + Convert.ToBoolean(value) + "'", SQLConnection);
                     }
                 }
 

@@ -132,8 +132,7 @@ namespace Global
 
         /// <summary>
         /// Opens its own connection for each call, and IsVistaConnection picks the provider. The
-        /// connection is disposed only on success, so an exception leaves it for the garbage
-        /// collector.
+        /// connection is disposed when the call ends, on an exception too.
         /// </summary>
         public static int LookupInteger(string sqlConnectionString, string Table, string LookupField, string LookupValue, string OutputField)
         {
@@ -146,7 +145,7 @@ namespace Global
 
                 if (IsVistaConnection(sqlConnectionString))
                 {
-                    VistaDBConnection sqlConnection = new VistaDBConnection(sqlConnectionString);
+                    using VistaDBConnection sqlConnection = new VistaDBConnection(sqlConnectionString);
                     sqlConnection.Open();
 
                     VistaDBCommand command = new VistaDBCommand();
@@ -166,7 +165,7 @@ namespace Global
                 }
                 else
                 {
-                    System.Data.SqlClient.SqlConnection sqlConnection = new System.Data.SqlClient.SqlConnection(sqlConnectionString);
+                    using System.Data.SqlClient.SqlConnection sqlConnection = new System.Data.SqlClient.SqlConnection(sqlConnectionString);
                     sqlConnection.Open();
 
                     System.Data.SqlClient.SqlCommand command = new System.Data.SqlClient.SqlCommand();
@@ -207,7 +206,7 @@ namespace Global
             {
                 try
                 {
-                    VistaDBConnection sqlConnection = new VistaDBConnection(sqlConnectionString);
+                    using VistaDBConnection sqlConnection = new VistaDBConnection(sqlConnectionString);
                     sqlConnection.Open();
 
                     VistaDBCommand command = new VistaDBCommand();
@@ -246,7 +245,7 @@ namespace Global
             {
                 try
                 {
-                    System.Data.SqlClient.SqlConnection sqlConnection = new System.Data.SqlClient.SqlConnection(sqlConnectionString);
+                    using System.Data.SqlClient.SqlConnection sqlConnection = new System.Data.SqlClient.SqlConnection(sqlConnectionString);
                     sqlConnection.Open();
 
                     System.Data.SqlClient.SqlCommand command = new System.Data.SqlClient.SqlCommand();
@@ -657,15 +656,14 @@ namespace Global
                         {
                             int iMaxID = 0;
 
-                            // Swallows conversion errors. An empty table gives DBNull, which
-                            // Convert.ToInt32 turns into 0 without throwing, so either way the
-                            // result is 0.
+                            // An empty table gives DBNull, whose conversion throws and leaves
+                            // 0. A failed query goes to the catch below.
                             try
                             {
                                 iMaxID = Convert.ToInt32(cmdSQL.ExecuteScalar());
 
                             }
-                            catch
+                            catch (InvalidCastException)
                             {
 
                             }
@@ -703,7 +701,7 @@ namespace Global
                                 iMaxID = Convert.ToInt32(cmdSQL.ExecuteScalar());
 
                             }
-                            catch
+                            catch (InvalidCastException)
                             {
 
                             }
@@ -1086,10 +1084,7 @@ namespace Global
                 {
                     try
                     {
-                        // This turns the DateTime back into text and parses it again. If the
-                        // current culture's text does not fit that pattern, the fallback parses it
-                        // as en-GB.
-                        FileInfos.Add(new QueryItem(entry.Key.ToString(), DateTime.ParseExact(entry.Value.ToString(), "dd/MM/yyyy HH:mm:ss", System.Globalization.CultureInfo.CurrentCulture)));
+                        FileInfos.Add(new QueryItem(entry.Key.ToString(), entry.Value));
                     }
                     catch
                     {

@@ -850,7 +850,7 @@ namespace Global
 				return true;
 			}
 			// Variables used in the thread
-			var sw = new System.Diagnostics.Stopwatch();
+			var sw = System.Diagnostics.Stopwatch.StartNew();
 			bool connectSuccess = false;
 
 			if (conn.State == ConnectionState.Open)
@@ -879,8 +879,8 @@ namespace Global
 			}
 
 			
-			// The stopwatch starts only once Open succeeds. Until then the loop waits for the
-			// thread with no time limit, and afterwards the thread has already finished.
+			// The stopwatch runs from before the thread starts, so the loop waits for the
+			// thread at most until the timeout.
 			var t = new System.Threading.Thread(delegate ()
 			{
 				// Test connection in seperate thread so as to be terminable on timeout.

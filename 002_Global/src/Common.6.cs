@@ -326,10 +326,9 @@ namespace Global
                     ITextExtractionStrategy its = new iTextSharp.text.pdf.parser.SimpleTextExtractionStrategy();
 
                     string s = PdfTextExtractor.GetTextFromPage(pdfReader, page, its);
-                    // This converts the page text from the system ANSI code page to UTF-8 and back
-                    // to a string; characters that code page cannot hold are replaced during the
-                    // conversion.
-                    s = Encoding.UTF8.GetString(Encoding.Convert(Encoding.Default, Encoding.UTF8, Encoding.Default.GetBytes(s)));
+                    // This converts the page text from the string's own UTF-16 to UTF-8 and back
+                    // to a string, so every character is kept.
+                    s = Encoding.UTF8.GetString(Encoding.Convert(Encoding.Unicode, Encoding.UTF8, Encoding.Unicode.GetBytes(s)));
                     text.Append(s);
                 }
 
@@ -500,9 +499,9 @@ namespace Global
                 LogError("ShowSearchInEx process mapi and fwd slash", ex, "", "Error", false);
             }
 
-            // If sURLID is shorter than 4 characters, for example after the catch above left it
-            // empty, Substring throws, and this method has no handler for that.
-            switch (sURLID.Substring(0, 4))
+            // An sURLID shorter than 4 characters, for example after the catch above left it
+            // empty, goes to the default case.
+            switch (sURLID.Length < 4 ? sURLID : sURLID.Substring(0, 4))
             {
                 case "file":
                     break;
@@ -852,14 +851,14 @@ namespace Global
             
             ExtractProcess.WaitForExit();
 
-            // DeleteFile.exe signals failure only by writing Err.txt, so a report left by an
-            // earlier call would also be read as a failure here.
+            // DeleteFile.exe signals failure only by writing Err.txt, which is removed once read.
             if (!File.Exists(sExeDir + "\\Err.txt"))
             {
                 return false;
             }
 
             string sErrorReport = File.ReadAllText(sExeDir + "\\Err.txt");
+            File.Delete(sExeDir + "\\Err.txt");
             Exception ex2 = new Exception();
             LogError("Error deleting file", ex2, sErrorReport + " deleting " + sFilePath, "Error", bShowError);
             return true;            
@@ -890,16 +889,16 @@ namespace Global
                     }
                     else
                     {
-                        // The database connection is opened only when the document folder exists,
-                        // yet the label and the OK flag are set either way.
+                        // The database connection is opened, and the label and the OK flag set,
+                        // only when the document folder exists.
                         if (Directory.Exists(EDRMSDocumentFolder))
                         {
                             EDRMSconn = new SqlConnection(EDRMSConnection);
                             EDRMSconn.Open();
+                            lblEDRMSConnection.Text = "Saved EDRMS Connection, View and Document Folder OK";
+                            EDRMSDAConnectionOK = true;
                         }
                     }
-                    lblEDRMSConnection.Text = "Saved EDRMS Connection, View and Document Folder OK";
-                    EDRMSDAConnectionOK = true;
                 }
             }
             catch (Exception ex)

@@ -635,7 +635,7 @@ namespace Global
         }
 
         /// <summary>
-        /// Only the first Shares row whose LocalPath is a prefix of sFolder is used. A path that
+        /// Only the first Shares row whose LocalPath is sFolder or a folder above it is used. A path that
         /// matches no row is returned unchanged.
         /// </summary>
         public static string ShowAsShare(string sFolder)
@@ -649,12 +649,12 @@ namespace Global
             {
                 LocalPath = dr.Field<string>("LocalPath");
 
-                if (sFolder.IndexOf(LocalPath) == 0)
+                if (sFolder == LocalPath || sFolder.IndexOf(LocalPath + @"\") == 0)
                 {
-                    // The extra 1 skips the separator after LocalPath. For example, LocalPath
-                    // C:\Data with share Docs turns C:\Data\a.txt into
-                    // \\<NetworkMachineName>\Docs\a.txt.
-                    sRetString = @"\\" + Common.NetworkMachineName + @"\" + dr.Field<string>("ShareName") + @"\" + sFolder.Substring(LocalPath.Length + 1);
+                    // The rest of the path keeps its separator after LocalPath. For example,
+                    // LocalPath C:\Data with share Docs turns C:\Data\a.txt into
+                    // \\<NetworkMachineName>\Docs\a.txt, and C:\Data into \\<NetworkMachineName>\Docs.
+                    sRetString = @"\\" + Common.NetworkMachineName + @"\" + dr.Field<string>("ShareName") + sFolder.Substring(LocalPath.Length);
                     return sRetString;
                 }
             }
@@ -695,7 +695,7 @@ namespace Global
                 {
                     using (VistaDBCommand scom = new VistaDBCommand())
                     {
-                        VistaDBConnection conn = new VistaDBConnection("Data Source='" + sFile + "'");
+                        using VistaDBConnection conn = new VistaDBConnection("Data Source='" + sFile + "'");
                         conn.Open();
                         scom.Connection = conn;
 
@@ -978,7 +978,7 @@ namespace Global
                 {
                     using (VistaDBCommand scom = new VistaDBCommand())
                     {
-                        VistaDBConnection conn = new VistaDBConnection("Data Source='" + sFile + "'");
+                        using VistaDBConnection conn = new VistaDBConnection("Data Source='" + sFile + "'");
                         conn.Open();
                         scom.Connection = conn;
 

@@ -35,7 +35,7 @@ namespace Global
                     using (var cmdVistax = new VistaDBCommand())
                     {
                         // For VistaDB, sFile is wrapped into a Data Source connection string.
-                        VistaDBConnection vCon = new VistaDBConnection("Data Source='" + sFile + "'");
+                        using VistaDBConnection vCon = new VistaDBConnection("Data Source='" + sFile + "'");
                         vCon.Open();
 
                         cmdVistax.Connection = vCon;
@@ -63,7 +63,7 @@ namespace Global
                     // For SQL Server, sFile is passed unchanged as the full connection string.
                     using (var cmdSQL = new SqlCommand())
                     {
-                        SqlConnection sCon = new SqlConnection(sFile);
+                        using SqlConnection sCon = new SqlConnection(sFile);
                         sCon.Open();
                         cmdSQL.Connection = sCon;
 

@@ -305,8 +305,8 @@ namespace Global
         {
             try
             {
-                // The body text is capped at nvarchar(8192). The subject, folder and entry ID are
-                // capped at 500 characters.
+                // The body text is capped at nvarchar(8192), nvarchar(max) on SQL Server, whose
+                // limit is 4000. The subject, folder and entry ID are capped at 500 characters.
                 string sSQL = @"Create Table [Mail] ([MailID] Int Not Null Identity(1,1), [MailFolder] nvarchar(500), [MailSubject] nVarChar(500) null, ";
                 sSQL += @"[OutlookEntryID] nVarChar(500) Not Null, [Date] DateTime, [BodyText] nVarChar(8192) NULL);" + "\r\n";
                 sSQL += @"CREATE UNIQUE INDEX [IK_MailID] ON [Mail]([MailID]);" + "\r\n";
@@ -339,7 +339,7 @@ namespace Global
                         {
                             conn.Open();
                             cmd.Connection = conn;
-                            cmd.CommandText = sSQL;
+                            cmd.CommandText = sSQL.Replace("nVarChar(8192)", "nVarChar(max)");
                             cmd.ExecuteNonQuery();
 
                             cmd.CommandText = "Update Configuration Set [Value]= '" + NewVer + "' Where [Name] = 'DBVersion'";
@@ -569,10 +569,10 @@ namespace Global
                 string sErr = "";
                 string sType = sEnvNetwork + dbLogin;
                 // Uniqueness covers the name and description pair, so the same tag name may exist
-                // under different descriptions. A null sDesc throws here, and the catch turns that
-                // into false.
+                // under different descriptions. A null sDesc counts as empty, as the insert stores
+                // it.
                 DataTable tblCheckVistaConcepts = GetFromDB(sType, "Select ConceptNamesDisplay from " + sTable
-                                                                   + " where ConceptNamesDisplay = '" + sTagName.Replace("'", "''") + "' and Description = '" + sDesc.Replace("'", "''") + "'", ref sErr);
+                                                                   + " where ConceptNamesDisplay = '" + sTagName.Replace("'", "''") + "' and Description = '" + NullToEmpty(sDesc).Replace("'", "''") + "'", ref sErr);
                 if (sErr != "")
                 {
                     err = new Exception(sErr);
@@ -609,10 +609,10 @@ namespace Global
                 return;
 
             int iErr = 0;
-            // Polls every 500 ms until the database file exists and only proceeds once it does.
-            // Doubled single quotes are undone first because sFile may arrive escaped for SQL
-            // text.
-            while (File.Exists((sFile.Replace("''", "'"))) == false)
+            // For a VistaDB file, polls every 500 ms until the file exists and only proceeds once
+            // it does; a SQL Server connection string names no file. Doubled single quotes are
+            // undone first because sFile may arrive escaped for SQL text.
+            while (IsVistaConnection(sFile) && File.Exists((sFile.Replace("''", "'"))) == false)
             {
                 Thread.Sleep(500);
                 iErr++;
@@ -766,10 +766,12 @@ namespace Global
             var err = new Exception();
             string sSQL = "Select IndexID,ID,KeywordsText from Files Order By ID";
             DataTable recentFiles = GetFromDB(ref VDBConnection, sSQL, ref sErr);
-            // A failed read is only logged, and the rebuild continues with whatever DataTable came
-            // back.
+            // A failed read is logged, and FileKeywords is left as it is.
             if (sErr != "")
+            {
                 LogError("Error getting data from Files table", err, sErr, "Error", true, -1);
+                return;
+            }
 
             // CommandTimeout 0 means no timeout, so the full-table delete can run as long as it
             // needs. It runs on LocalConnectionVDB, not on the connection passed in.
@@ -779,7 +781,7 @@ namespace Global
             foreach (DataRow dr in recentFiles.Rows)
             {
                 string txt = dr.Field<string>("KeywordsText");
-                if (txt != "")
+                if (!string.IsNullOrEmpty(txt))
                 {
                     string[] words = txt.Split(',');
                     // The loop starts at 1 and stops before the upper bound, so the first and last

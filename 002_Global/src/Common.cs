@@ -34,7 +34,7 @@ namespace Global
                 {
                     if (StartFolder.Name == "Inbox")
                         Console.WriteLine(FolderIndex + " " + StartFolder.Items[FolderIndex].Subject);
-                    if (StartFolder.Items[FolderIndex].Subject.IndexOf("Special") != -1)
+                    if (StartFolder.Items[FolderIndex].Subject.IndexOf("Special") != -1 && System.Diagnostics.Debugger.IsAttached)
                         System.Diagnostics.Debugger.Break();
                     if (StartFolder.Items[FolderIndex] is Outlook.MailItem)
                     {
@@ -404,7 +404,7 @@ namespace Global
         }
         public static void SetDBType()
         {
-            VistaDBConnection objConnection = new VistaDBConnection(AppNameKey.GetValue("LocalConnection").ToString() + dbLogin);
+            using VistaDBConnection objConnection = new VistaDBConnection(AppNameKey.GetValue("LocalConnection").ToString() + dbLogin);
             // A database with no AutoSummary column in Files is treated as the DA type.
             if (!FieldExists(objConnection, "Files", "AutoSummary"))
             {
@@ -476,7 +476,7 @@ namespace Global
                     // instead of Explorer.
                     if (sOutlookEntryID != "")
                     {
-                        string sPath = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\App Paths\\OUTLOOK.EXE").GetValue("Path").ToString();
+                        string sPath = NullToEmpty(Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\App Paths\\OUTLOOK.EXE")?.GetValue("Path"));
                         if (sPath == "")
                         {
                             var ex2 = new System.Exception("Could not locate Outlook.exe.");

@@ -250,7 +250,7 @@ namespace Global
 
 		public static string WindowsProductName()
 		{
-			RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
+			using RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
 			// Throws NullReferenceException if the key cannot be opened, and returns null if
 			// ProductName is absent.
 			string productName = (string)key.GetValue("ProductName");
@@ -533,7 +533,7 @@ namespace Global
 
 		/// <summary>
 		/// Searches both the native and the Wow6432Node uninstall lists for a DisplayName
-		/// containing c_name, case-sensitive. The subkeys opened during the loop are not disposed.
+		/// containing c_name, case-sensitive. Each subkey is closed once its name is read.
 		/// </summary>
 		public static bool checkInstalled(string c_name)
 		{
@@ -549,6 +549,7 @@ namespace Global
 					{
 						key = by;
 						displayName = key.GetValue("DisplayName") as string;
+						key.Close();
 						if (displayName != null && displayName.Contains(c_name))
 						{
 							return true;
@@ -567,6 +568,7 @@ namespace Global
 					{
 						key = r;
 						displayName = key.GetValue("DisplayName") as string;
+						key.Close();
 						if (displayName != null && displayName.Contains(c_name))
 						{
 							return true;
@@ -609,7 +611,7 @@ namespace Global
 			try
 			{
 				// work around for url's correctly not fixed by httpweb
-				url = Uri.EscapeDataString(url);
+				url = new Uri(url).AbsoluteUri;
 				url = url.Replace("%2F", "/");
 				url = url.Replace("%3A", ":");
 
@@ -620,8 +622,8 @@ namespace Global
 				request.UseDefaultCredentials = true;
 				request.PreAuthenticate = true;
 				request.Credentials = CredentialCache.DefaultCredentials;
-				HttpWebResponse response = request.GetResponse() as HttpWebResponse;
-				return response.StatusCode == HttpStatusCode.OK;
+				using (HttpWebResponse response = request.GetResponse() as HttpWebResponse)
+					return response.StatusCode == HttpStatusCode.OK;
 			}
 			catch
 			{

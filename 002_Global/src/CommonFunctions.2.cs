@@ -131,7 +131,7 @@ namespace Global
                         rows_affected = cmd1.ExecuteNonQuery();
                         Connection.Dispose();
                         Connection = null;
-                        if (rows_affected > 0)
+                        if (rows_affected >= 0)
                         {
                             return true;
                         }
@@ -194,7 +194,7 @@ namespace Global
                 { // might as well handle quotes
                     if (AutoIncField == "")
                     {
-                        cmd.CommandText = "Insert Into  " + sTable + "(" + sField + ") Values ('" + value.ToString().Replace("'", "''") + "')";
+                        cmd.CommandText = "Insert Into  " + sTable + "(" + sField + ") Values (@Value)";
                     }
                     else
                     {
@@ -217,17 +217,20 @@ namespace Global
                         if (CounterField == "")
                         {
                             cmd.CommandText = "Insert Into " + sTable + "(" + sField + "," +
-                                                                  AutoIncField + ") Values ('" + value.ToString().Replace("'", "''") + "'," + iIDInserted + ")";
+                                                                  AutoIncField + ") Values (@Value," + iIDInserted + ")";
                         }
                         else
                         {
                             cmd.CommandText = "Insert Into " + sTable + "(" + sField + "," +
-                                                                  AutoIncField + "," + CounterField + ") Values ('" + value.ToString().Replace("'", "''") + "'," + iIDInserted + ",1)";
+                                                                  AutoIncField + "," + CounterField + ") Values (@Value," + iIDInserted + ",1)";
                         }
                     }
                 }
 
                     cmd.CommandType = System.Data.CommandType.Text;
+                    // Strings and dates go in as a parameter, so a date is not written in the
+                    // culture's text format.
+                    if (value is string || value is DateTime) cmd.Parameters.AddWithValue("@Value", value);
                     //VistaDB requires connection cmd
                     cmd.Connection = sqlConnection;
                 try

@@ -268,7 +268,7 @@ namespace Global
             try
             {
                 // A second connection is built from the caller's connection string so the caller's
-                // connection keeps its state; this one is not closed or disposed here.
+                // connection keeps its state; this one is disposed once the cache is reloaded.
                 VistaDBConnection oConn = new VistaDBConnection(VDBconnection.ConnectionString);
                 oConn.Open();
                 int itmp;
@@ -310,6 +310,7 @@ namespace Global
                 {
                     ConfigVDB.Add(myRow[0].ToString(), myRow[1].ToString());
                 }
+                oConn.Dispose();
             }
             catch (Exception Ex)
             {
@@ -358,6 +359,7 @@ namespace Global
                 {
                     ConfigSQL.Add(myRow[0].ToString(), myRow[1].ToString());
                 }
+                oConn.Dispose();
             }
             catch (Exception Ex)
             {
@@ -532,10 +534,9 @@ namespace Global
             sqlCommand.CommandTimeout = 600;
             if (sWhere != "")
             {
-                // A non-empty filter shorter than five characters makes Substring throw before the
-                // query is built. A filter that already begins with " AND " (leading space, upper
-                // case) is used unchanged; anything else is prefixed with it.
-                if (sWhere.Substring(0, 5) != " AND ")
+                // A filter that already begins with " AND " (leading space, upper case) is used
+                // unchanged; anything else is prefixed with it.
+                if (!sWhere.StartsWith(" AND "))
                 {
                     sWhere = " AND " + sWhere;
                 }
@@ -590,7 +591,7 @@ namespace Global
             var sqlCommand = new SqlCommand();
             if (sWhere != "")
             {
-                if (sWhere.Substring(0, 5) != " AND ")
+                if (!sWhere.StartsWith(" AND "))
                 {
                     sWhere = " AND " + sWhere;
                 }
@@ -623,10 +624,9 @@ namespace Global
             {
                 LogError("RecordExists Error", Ex, sqlCommand.CommandText, "Error", bShowErrScreen);
                 logger.Debug("RecordExists End Error");
-                // On failure this overload returns true, so a caller that inserts only when the
-                // record is absent will skip the insert after a query error; the VistaDB overload
-                // taking a connection returns false instead.
-                return true;
+                // On failure this overload returns false, as the VistaDB overload taking a
+                // connection does.
+                return false;
             }
         }
         public static bool RecordExists(string sqlConnectionString, string sTable, string sField, object value = null, string sWhere = "", bool bShowErrScreen = true)
@@ -640,7 +640,7 @@ namespace Global
 
                 if (sWhere != "")
                 {
-                    if (sWhere.Substring(0, 5) != " AND ")
+                    if (!sWhere.StartsWith(" AND "))
                     {
                         sWhere = " AND " + sWhere;
                     }
@@ -674,9 +674,9 @@ namespace Global
                 {
                     LogError("RecordExists Error", Ex, sqlCommand.CommandText, "Error", bShowErrScreen);
                     logger.Debug("RecordExists End Error");
-                    // Same as the SqlConnection overload: an error reports the record as present,
-                    // and the connection opened above is left open on this path.
-                    return true;
+                    // Same as the SqlConnection overload: an error reports the record as absent.
+                    sqlConnection.Dispose();
+                    return false;
                 }
             }
             else
@@ -685,7 +685,7 @@ namespace Global
                 sqlConnection.Open();
                 if (sWhere != "")
                 {
-                    if (sWhere.Substring(0, 5) != " AND ")
+                    if (!sWhere.StartsWith(" AND "))
                     {
                         sWhere = " AND " + sWhere;
                     }
@@ -721,9 +721,9 @@ namespace Global
                 catch (Exception Ex)
                 {
                     LogError("RecordExists Error", Ex, sqlCommand.CommandText, "Error", bShowErrScreen);
-                    // Errors report the record as present, and the connection is not closed on
-                    // this path.
-                    return true;
+                    // Errors report the record as absent.
+                    sqlConnection.Dispose();
+                    return false;
                 }
 
             }

@@ -115,7 +115,7 @@ namespace Global
 
         public static string[] ToStringArray(object arg)
         {
-            IEnumerable items = arg as IEnumerable;
+            IEnumerable items = arg is string ? null : arg as IEnumerable;
             if (items != null)
             {
                 try
@@ -584,8 +584,8 @@ namespace Global
 
         public static string GetMACAddress()
         {
-            ManagementClass mc = new ManagementClass("Win32_NetworkAdapterConfiguration");
-            ManagementObjectCollection moc = mc.GetInstances();
+            using ManagementClass mc = new ManagementClass("Win32_NetworkAdapterConfiguration");
+            using ManagementObjectCollection moc = mc.GetInstances();
             String MACAddress = String.Empty;
             foreach (ManagementObject mo in moc)
             {

@@ -464,7 +464,7 @@ namespace Global
             // number.
             for (int i = ilen - 1; i >= 0; i--)
             {
-                if (sPathIn.Substring(i, 1) == ".")
+                if (iPosEnd == 0 && i > 0 && sPathIn.Substring(i, 1) == ".")
                 {
                     if (sPathIn.Substring(i - 1, 1) == ")") iPosEnd = i - 1;
                 }

@@ -549,7 +549,7 @@ namespace SimilarFiles
                             {
                                 // Only one cell has data
                                 if (aRange.Value2 != null)
-                                    sContent = aRange.Value2.ToString();
+                                    sContent += aRange.Value2.ToString() + " ";
                             }
                             else
                             {
@@ -813,10 +813,10 @@ namespace SimilarFiles
                             MailItems.EmailsProcessed = Common.MailItemCount;
                             worker.ReportProgress(0, MailItems);
                         }
-
-                        // Call EnumerateFolders using childFolder, to recurse.
-                        EnumerateFolders(childFolder, oKlarity, iConceptHandle, worker, e);
                     }
+
+                    // Call EnumerateFolders using childFolder, to recurse.
+                    EnumerateFolders(childFolder, oKlarity, iConceptHandle, worker, e);
                 }
             }
         }
@@ -1099,7 +1099,7 @@ namespace SimilarFiles
                 Microsoft.Office.Interop.Outlook.Explorer explorer = OutlookApp.ActiveExplorer();
                 if (explorer != null)
                 {
-                    if (AppNameKey.GetValue("TagStore").ToString() != "Metadata")
+                    if (Common.NullToEmpty(AppNameKey.GetValue("TagStore")) != "Metadata")
                     {
                         System.Windows.Forms.MessageBox.Show("Email tags cannot be stored unless Tag Mode option is set to MetaData. Select this mode on the Tags & Search tab, Search Stores & Tag Mode sub-tab of Configuration");
                         return;
@@ -1370,7 +1370,8 @@ namespace SimilarFiles
                            
                             if (Common.NullToEmpty(AppNameKey.GetValue("Administrator")) == "True")
                                 logger.Info(sMesg);
-                            NewMailEntryIDs.Add(msg.EntryID);
+                            lock (NewMailEntryIDs)
+                                NewMailEntryIDs.Add(msg.EntryID);
 
 
                         }
@@ -1390,21 +1391,29 @@ namespace SimilarFiles
         {
             aTimer.Enabled = false;
             List<String> entryUnprocessed = new List<string>();
-            entryUnprocessed = NewMailEntryIDs;
+            lock (NewMailEntryIDs)
+            {
+                entryUnprocessed.AddRange(NewMailEntryIDs);
+                NewMailEntryIDs.Clear();
+            }
             foreach (String sEntryID in entryUnprocessed)
             {
                 ApplyTags.AutoTagNewMail(sEntryID);
             }
-            NewMailEntryIDs.Clear();
 
         }
         private void adxOutlookEvents_SyncEnd(object sender, object syncObject)
         {
-            foreach (String sEntryID in NewMailEntryIDs)
+            List<String> entryUnprocessed = new List<string>();
+            lock (NewMailEntryIDs)
+            {
+                entryUnprocessed.AddRange(NewMailEntryIDs);
+                NewMailEntryIDs.Clear();
+            }
+            foreach (String sEntryID in entryUnprocessed)
             {
                 ApplyTags.AutoTagNewMail(sEntryID);
             }
-            NewMailEntryIDs.Clear();
         }
 
         private void AddinModule_AddinStartupComplete(object sender, EventArgs e)
@@ -1427,7 +1436,7 @@ namespace SimilarFiles
         {
             if (bLoading)
                 return;
-            if (AppNameKey.GetValue("TagStore").ToString() != "Metadata")
+            if (Common.NullToEmpty(AppNameKey.GetValue("TagStore")) != "Metadata")
             {
                 System.Windows.Forms.MessageBox.Show("Incoming email tags cannot be stored unless Tag Mode option is set to MetaData. Select this mode on the Tags & Search tab, Search Stores & Tag Mode sub-tab of Configuration");
                 AppNameKey.SetValue("ProcessIncoming", "False");

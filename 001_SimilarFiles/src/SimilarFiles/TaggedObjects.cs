@@ -66,7 +66,7 @@ namespace SimilarFiles
             // Any error returns before the list is cleared, so earlier rows stay shown.
             if (sError != "")
             {
-                Exception ex= new Exception();
+                Exception ex= new Exception(sError);
                 Global.Common.LogError("LoadTags", ex);
                 return;
             }
@@ -154,9 +154,10 @@ namespace SimilarFiles
             }
             sb.Append("\n");
 
-            // Copies every row, checked or not.
+            // Copies the checked rows.
             for (int i = 0; i < lvTags.Items.Count; i++)
             {
+                if (!lvTags.Items[i].Checked) continue;
                 for (int colIDX = 0; colIDX < lvTags.Columns.Count; colIDX++)
                 {
                     if (lvTags.Columns[colIDX].Width > 0)
