@@ -1390,19 +1390,18 @@ namespace SimilarFiles
         private void OnTimedEvent(Object source, System.Timers.ElapsedEventArgs e)
         {
             aTimer.Enabled = false;
-            List<String> entryUnprocessed = new List<string>();
-            lock (NewMailEntryIDs)
-            {
-                entryUnprocessed.AddRange(NewMailEntryIDs);
-                NewMailEntryIDs.Clear();
-            }
-            foreach (String sEntryID in entryUnprocessed)
-            {
-                ApplyTags.AutoTagNewMail(sEntryID);
-            }
+            TagNewMails();
 
         }
         private void adxOutlookEvents_SyncEnd(object sender, object syncObject)
+        {
+            TagNewMails();
+        }
+        /// <summary>
+        /// Tags the mails that NewMailEx queued. The queue is taken under its lock, because the
+        /// timer runs on another thread while NewMailEx goes on adding to it.
+        /// </summary>
+        private void TagNewMails()
         {
             List<String> entryUnprocessed = new List<string>();
             lock (NewMailEntryIDs)
