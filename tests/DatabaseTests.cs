@@ -55,12 +55,22 @@ namespace FindAlike.Tests
             Assert.True(Common.RecordDelete(conn, "Folders", "FolderName", "A"));
             Assert.Equal(3, Common.RecordsInTable(conn, "Folders"));
 
-            // A date is stored as a date whatever the culture writes it as.
+            // A date is stored, found and deleted as a date whatever the culture writes it as.
             var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
             System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-GB");
-            try { Assert.True(Common.RecordInsert(ref vdb, "UserLog", "ActionDate", new DateTime(2026, 1, 20, 10, 0, 0))); }
+            DateTime first = new DateTime(2026, 1, 20, 10, 0, 0), second = new DateTime(2026, 2, 3, 9, 0, 0);
+            try
+            {
+                Assert.True(Common.RecordInsert(ref vdb, "UserLog", "ActionDate", first));
+                Assert.True(Common.RecordInsert3(conn, "UserLog", "ActionDate", second));
+                Assert.Equal(new object[] { first, second }, TestHost.Column(conn, "Select ActionDate from UserLog Order By ID").ToArray());
+                Assert.True(Common.RecordExists(conn, "UserLog", "ActionDate", first));
+                Assert.True(Common.RecordExists(ref vdb, "UserLog", "ActionDate", second));
+                Assert.True(Common.RecordDelete(ref vdb, "UserLog", "ActionDate", first));
+                Assert.True(Common.RecordDelete(conn, "UserLog", "ActionDate", second));
+            }
             finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
-            Assert.Equal(new DateTime(2026, 1, 20, 10, 0, 0), Common.GetFromDB(ref vdb, "Select ActionDate from UserLog", ref err).Rows[0][0]);
+            Assert.Equal(0, Common.RecordsInTable(conn, "UserLog"));
         }
 
         [Fact]

@@ -61,9 +61,9 @@ namespace Global
 
                 if (value is string | value is DateTime)
                 {
-                    // A DateTime is passed as its ToString() text, so the stored text follows the
-                    // current culture's date format rather than a fixed one.
-                    sqlCommand.Parameters.AddWithValue("@Value", value.ToString());
+                    // A DateTime is passed as a date, so the stored value does not depend on the
+                    // current culture's date format.
+                    sqlCommand.Parameters.AddWithValue("@Value", value);
                     if (AutoIncField == "")
                     {
                         sqlCommand.CommandText = "Insert Into  " + sTable +

@@ -77,7 +77,8 @@ namespace Global
 
                         if (value is string || value is DateTime)
                         {
-                            cmd = new VistaDBCommand("Delete from " + sTable + " where " + sField + sMode2 + value.ToString().Replace("'", "''") + "'", sqlConneciton);
+                            cmd = new VistaDBCommand("Delete from " + sTable + " where " + sField + sMode + "@Value", sqlConneciton);
+                            cmd.Parameters.AddWithValue("@Value", value);
                         }
                     }
 
@@ -122,7 +123,8 @@ namespace Global
 
                         if (value is string || value is DateTime)
                         {
-                            cmd1 = new SqlCommand("Delete from " + sTable + " where " + sField + sMode2 + value.ToString().Replace("'", "''") + "'", Connection);
+                            cmd1 = new SqlCommand("Delete from " + sTable + " where " + sField + sMode + "@Value", Connection);
+                            cmd1.Parameters.AddWithValue("@Value", value);
                         }
                     }
 
@@ -307,6 +309,11 @@ namespace Global
                         try
                         {
                             iPrimaryKey = 0;
+                            // Dates are written as "yyyy-MM-dd HH:mm:ss", as RecordUpdate writes them,
+                            // not in the current culture's format.
+                            if (value is DateTime) value = Convert.ToDateTime(value).ToString("yyyy-MM-dd HH:mm:ss");
+                            if (value1 is DateTime) value1 = Convert.ToDateTime(value1).ToString("yyyy-MM-dd HH:mm:ss");
+                            if (value2 is DateTime) value2 = Convert.ToDateTime(value2).ToString("yyyy-MM-dd HH:mm:ss");
 
                             if (value is int)
                             {  // value has to be int
@@ -466,6 +473,11 @@ namespace Global
                         try
                         {
                             iPrimaryKey = 0;
+                            // Dates are written as "yyyy-MM-dd HH:mm:ss", as RecordUpdate writes them,
+                            // not in the current culture's format.
+                            if (value is DateTime) value = Convert.ToDateTime(value).ToString("yyyy-MM-dd HH:mm:ss");
+                            if (value1 is DateTime) value1 = Convert.ToDateTime(value1).ToString("yyyy-MM-dd HH:mm:ss");
+                            if (value2 is DateTime) value2 = Convert.ToDateTime(value2).ToString("yyyy-MM-dd HH:mm:ss");
 
                             if (value is int)
                             {  // value has to be int

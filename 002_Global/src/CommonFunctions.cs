@@ -546,15 +546,14 @@ namespace Global
             if (value is int)
             {
                 // Integers are written straight into the SQL text; strings and dates are passed as
-                // a parameter holding their ToString form, so dates are compared in the current
-                // culture's text format.
+                // a parameter, so dates are compared as dates whatever the culture's text format.
                 sqlCommand = new VistaDBCommand("SELECT COUNT(*) from " + sTable + " where " + sField + " = " + Convert.ToInt32(value) + sWhere, sqlConnection);
             }
 
             if (value is string || value is DateTime)
             {
                 sqlCommand = new VistaDBCommand("SELECT COUNT(*) from " + sTable + " where " + sField + " = @value" + sWhere, sqlConnection);
-                sqlCommand.Parameters.AddWithValue("@value", value.ToString());
+                sqlCommand.Parameters.AddWithValue("@value", value);
             }
 
             try
@@ -604,7 +603,7 @@ namespace Global
             if (value is string || value is DateTime)
             {
                 sqlCommand = new SqlCommand("SELECT COUNT(*) from " + sTable + " where " + sField + " = @value" + sWhere, sqlConnection);
-                sqlCommand.Parameters.AddWithValue("@value", value.ToString());
+                sqlCommand.Parameters.AddWithValue("@value", value);
             }
 
             try
@@ -654,7 +653,7 @@ namespace Global
                 if (value is string || value is DateTime)
                 {
                     sqlCommand = new VistaDBCommand("SELECT COUNT(*) from " + sTable + " where " + sField + " = @value" + sWhere, sqlConnection);
-                    sqlCommand.Parameters.AddWithValue("@value", value.ToString());
+                    sqlCommand.Parameters.AddWithValue("@value", value);
                 }
 
                 try
@@ -700,7 +699,7 @@ namespace Global
                 if (value is string || value is DateTime)
                 {
                     sqlCommand = new SqlCommand("SELECT COUNT(*) from " + sTable + " where " + sField + " = @value" + sWhere, sqlConnection);
-                    sqlCommand.Parameters.AddWithValue("@value", value.ToString());
+                    sqlCommand.Parameters.AddWithValue("@value", value);
                 }
 
                 try
@@ -771,7 +770,7 @@ namespace Global
                 if (value is string || value is DateTime)
                 {
                     sqlCommand = new VistaDBCommand("Delete from " + sTable + " where " + sField + sQuote + "@value", VDBConnection);
-                    sqlCommand.Parameters.AddWithValue("@value", value.ToString());
+                    sqlCommand.Parameters.AddWithValue("@value", value);
                 }
             }
             try
@@ -859,7 +858,7 @@ namespace Global
                 if (value is string || value is DateTime)
                 {
                     sqlCommand = new SqlCommand("Delete from " + sTable + " where " + sField + sQuote + "@value", SQLConnection);
-                    sqlCommand.Parameters.AddWithValue("@value", value.ToString());
+                    sqlCommand.Parameters.AddWithValue("@value", value);
                 }
             }
             try
