@@ -541,7 +541,7 @@ namespace SimilarFiles
                         }
                         for (int i = 1; i <= oWorkBook.Worksheets.Count; i++)
                         {
-                            oWorkSheet = (Microsoft.Office.Interop.Excel.Worksheet)oWorkBook.Worksheets[(object)i];
+                            oWorkSheet = (Microsoft.Office.Interop.Excel.Worksheet)oWorkBook.Worksheets[i];
                             Microsoft.Office.Interop.Excel.Range aRange;
 
                             aRange = oWorkSheet.UsedRange;
@@ -699,7 +699,6 @@ namespace SimilarFiles
             {
 
             }
-            String sContent = "";
             if (oCurrentWindow != null)
             {
                 switch (HostType)
@@ -787,8 +786,7 @@ namespace SimilarFiles
                             Microsoft.Office.Interop.Outlook.MailItem oMail = oItems[i];
                             if (oMail.LastModificationTime > DateTime.Now.AddDays(-7))
                             {
-                                string aBody = oMail.Body;
-                                string aDoc = aBody;
+                                string aDoc = oMail.Body;
                                 string oConcepts = "";
                                 string oKeyWords = "";
                                 string oDescription = "";
@@ -826,9 +824,6 @@ namespace SimilarFiles
             ref string psConcepts, ref string psKeywords, ref string psDescription)
         {
             XmlDocument poDocument;
-            XmlNode oNode;
-            int previousStart = 0;
-            int stop = 0;
 
             poDocument = new XmlDocument();
             poDocument.LoadXml(psResults);
@@ -846,9 +841,8 @@ namespace SimilarFiles
 
             if (poDocument.SelectSingleNode("/K3Results/Keywords") != null)
             {
-                foreach (XmlNode oNode1 in poDocument.SelectSingleNode("/K3Results/Keywords").ChildNodes)
+                foreach (XmlNode oNode in poDocument.SelectSingleNode("/K3Results/Keywords").ChildNodes)
                 {
-                    oNode = oNode1;
                     //Strip excluded keywords out.
                     if (poExcludedKeywords == null || !poExcludedKeywords.ContainsKey(oNode.InnerText.ToLower()))
                         psKeywords += (oNode.InnerText + ";");
@@ -857,9 +851,8 @@ namespace SimilarFiles
 
             if (poDocument.SelectSingleNode("/K3Results/Concepts") != null)
             {
-                foreach (XmlNode oNode2 in poDocument.SelectNodes("/K3Results/Concepts/ConceptResult/Name"))
+                foreach (XmlNode oNode in poDocument.SelectNodes("/K3Results/Concepts/ConceptResult/Name"))
                 {
-                    oNode = oNode2;
                     poConceptsTempHashTable.Add(oNode.InnerText, null);
                 }
             }
@@ -878,11 +871,8 @@ namespace SimilarFiles
 
             Array.Sort(arrConcepts);
 
-            string oConcept;
-
-            foreach (string key in arrConcepts)
+            foreach (string oConcept in arrConcepts)
             {
-                oConcept = key;
                 if (ParentConceptsExist(poConcepts, oConcept))
                 {
                     poConceptsTemp.Add(oConcept, null);
@@ -890,9 +880,8 @@ namespace SimilarFiles
                 }
             }
 
-            foreach (object key in poConceptsTemp.Keys)
+            foreach (string oConcept in poConceptsTemp.Keys)
             {
-                oConcept = (string)key;
                 psConcepts = psConcepts + oConcept + ";";
             }
 
@@ -1016,7 +1005,7 @@ namespace SimilarFiles
             }
             if (TestRegKeyValTrue(AppNameKey.GetValue("Debug")))
                 MessageBox.Show("Before Set Connections Common.sEnv = '" + Common.sEnv + "'");
-            Cursor.Current = Cursors.WaitCursor; ;
+            Cursor.Current = Cursors.WaitCursor;
             if (Common.sEnv == "")
                 Common.SetConnections();
             if (TestRegKeyValTrue(AppNameKey.GetValue("Debug")))
@@ -1199,7 +1188,7 @@ namespace SimilarFiles
                 MessageBox.Show("Cannot add Tags while MaintainLocalDB is running - close it and restart.");
                 return;
             }
-            Cursor.Current = Cursors.WaitCursor; ;
+            Cursor.Current = Cursors.WaitCursor;
 
             Common.Mode = Common.OpMode.Tag;
             Common.CallingProgram = "FindAlike";
@@ -1250,7 +1239,6 @@ namespace SimilarFiles
             {
 
             }
-            String sText = "";
             if (oCurrentWindow != null)
             {
                 switch (HostType)
