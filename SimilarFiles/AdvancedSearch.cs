@@ -21,11 +21,11 @@ namespace SimilarFiles
         // PROPERTIES
         public Cluster MyParent
         {
-            get { return q; }
-            set { q = value; }
+            get { return myParent; }
+            set { myParent = value; }
         }
 
-        private Cluster q;
+        private Cluster myParent;
 
         public AdvancedSearch()
         {

@@ -37,8 +37,8 @@ namespace SimilarFiles
         private System.Windows.Forms.CheckedListBox lstColView;
         private System.ComponentModel.IContainer components = null;
 
-        Cluster r;
-        public Cluster MyParent { get { return r; } set { r = value; } }
+        Cluster myParent;
+        public Cluster MyParent { get { return myParent; } set { myParent = value; } }
         /// <summary>
         /// Stays true until ColView_Load ends, so the column ItemCheck handler ignores checks made
         /// while the form is filled.
@@ -124,7 +124,7 @@ namespace SimilarFiles
             }
 
             // Read from the database config, where cboAQMax_SelectedIndexChanged writes it.
-            cboAQMax.Text = Global.Common.GetConfig((string)Global.Common.LocalConnectionVDB.ConnectionString, "AQMax", false);
+            cboAQMax.Text = Global.Common.GetConfig(Global.Common.LocalConnectionVDB.ConnectionString, "AQMax", false);
 
             // Writes the default "File" first, so the switch below never calls ToString on null.
             Setting = AppNameKey.GetValue("TagSource");

@@ -69,8 +69,8 @@ namespace SimilarFiles
             {
                 int width;
                 int height;
-                width = Size.Height;
-                height = Size.Width;
+                width = Size.Width;
+                height = Size.Height;
 
                 lbArchive.Left = 0;
                 lbArchive.Top = 0;
@@ -78,8 +78,8 @@ namespace SimilarFiles
                 lbArchive.Height = Height;
 
                 Microsoft.Win32.RegistryKey key = SoftwareKey.CreateSubKey("FindAlike");
-                key.SetValue("FileArchiveFormWidth", height.ToString());
-                key.SetValue("FileArchiveFormHeight", width.ToString());
+                key.SetValue("FileArchiveFormWidth", width.ToString());
+                key.SetValue("FileArchiveFormHeight", height.ToString());
             }
             catch
             {
@@ -139,7 +139,7 @@ namespace SimilarFiles
                         startInfo.FileName = "\"" + AppToUse + "\"";
                         startInfo.Arguments = "\"" +path + "\"";
                         startInfo.UseShellExecute = false;
-                        Process tempProcess = Process.Start(startInfo);
+                        Process.Start(startInfo);
                     }
                 }
                 // Restores the cursor once the launch call returns.

@@ -24,8 +24,6 @@ namespace SimilarFiles
 
         public void LoadTags()
         {
-            VistaDBConnection con = Global.Common.NetworkConnectionVDB;
-            VistaDBCommand cmd = con.CreateCommand();
             string sQuery = "";
             // SetKeywords must be called first; with an empty list the trim below has fewer than
             // 23 characters to cut and throws.
@@ -113,19 +111,19 @@ namespace SimilarFiles
         private void lvTags_ItemChecked(object sender, ItemCheckedEventArgs e)
         {
             // The copy button is enabled only while at least one row is checked.
-            int loop = 0;
+            int iChecked = 0;
             foreach (ListViewItem itm in lvTags.Items)
             {
                 if (itm != null)
                 {
                     if (itm.Checked)
                     {
-                        loop = loop + 1;
+                        iChecked = iChecked + 1;
                     }
                 }
             }
 
-            if (loop == 0)
+            if (iChecked == 0)
             {
                 cmdCopySel.Enabled = false;
             }
