@@ -32,28 +32,28 @@ namespace Global
                 // VistaDB and SQL Server.
                 if (IsVistaConnection(sFile))
                 {
-                    using (var cmdVistax = new VistaDBCommand())
+                    using (var cmdVista = new VistaDBCommand())
                     {
                         // For VistaDB, sFile is wrapped into a Data Source connection string.
                         using VistaDBConnection vCon = new VistaDBConnection("Data Source='" + sFile + "'");
                         vCon.Open();
 
-                        cmdVistax.Connection = vCon;
+                        cmdVista.Connection = vCon;
 
                         // The left joins keep error rows whose FileID or folder has no match,
                         // returning Name and FolderName as null. StackTrace comes back as the
                         // literal 'Details..', not from the table.
-                        cmdVistax.CommandText = "Alter View vwErrors as SELECT  dbo.Errors.ID, dbo.Errors.ErrorDate, dbo.Errors.UserName, dbo.Files.Name, dbo.Folders.FolderName, dbo.Errors.ErrorText, dbo.Errors.ErrorEvent, dbo.Errors.ErrorType, dbo.Errors.ExceptionMessage, 'Details..' AS StackTrace, dbo.Files.OutlookEntryID, dbo.Files.Ext, dbo.Errors.RunID FROM  dbo.Errors Left JOIN dbo.Files  ON dbo.Files.ID = dbo.Errors.FileID Left Join Folders On Files.FolderID = Folders.FolderID ORDER BY dbo.Errors.ID DESC";
-                        cmdVistax.ExecuteNonQuery();
+                        cmdVista.CommandText = "Alter View vwErrors as SELECT  dbo.Errors.ID, dbo.Errors.ErrorDate, dbo.Errors.UserName, dbo.Files.Name, dbo.Folders.FolderName, dbo.Errors.ErrorText, dbo.Errors.ErrorEvent, dbo.Errors.ErrorType, dbo.Errors.ExceptionMessage, 'Details..' AS StackTrace, dbo.Files.OutlookEntryID, dbo.Files.Ext, dbo.Errors.RunID FROM  dbo.Errors Left JOIN dbo.Files  ON dbo.Files.ID = dbo.Errors.FileID Left Join Folders On Files.FolderID = Folders.FolderID ORDER BY dbo.Errors.ID DESC";
+                        cmdVista.ExecuteNonQuery();
 
                         // The parameter is added only here, because the schema statements before
                         // it run without parameters. The command keeps the parameter, so it is
                         // added once per command and never again on the same one.
-                        cmdVistax.Parameters.AddWithValue("@NewVer", NewVer);
+                        cmdVista.Parameters.AddWithValue("@NewVer", NewVer);
                         // If no 'DBVersion' row exists, zero rows change and no error is raised,
                         // so the step still looks complete.
-                        cmdVistax.CommandText = "Update Configuration Set [Value]= @NewVer Where [Name] = 'DBVersion'";
-                        cmdVistax.ExecuteNonQuery();
+                        cmdVista.CommandText = "Update Configuration Set [Value]= @NewVer Where [Name] = 'DBVersion'";
+                        cmdVista.ExecuteNonQuery();
 
                         vCon.Dispose();
                     }
@@ -97,27 +97,27 @@ namespace Global
             {
                 if (IsVistaConnection(sFile))
                 {
-                    using (var cmdVistax = new VistaDBCommand())
+                    using (var cmdVista = new VistaDBCommand())
                     {
                         VistaDBConnection vCon = new VistaDBConnection("Data Source='" + sFile + "'");
                         vCon.Open();
 
-                        cmdVistax.Connection = vCon;
+                        cmdVista.Connection = vCon;
 
                         // This fails if UserLog already has a primary key, or if its IDs contain
                         // duplicates or nulls. In that case neither the Keywords column nor the
                         // version is written. On SQL Server the constraint name PK_ID must not be
                         // used by any other object in the schema.
-                        cmdVistax.CommandText = "ALTER TABLE [UserLog] ADD CONSTRAINT [PK_ID] PRIMARY KEY ([ID])";
-                        cmdVistax.ExecuteNonQuery();
+                        cmdVista.CommandText = "ALTER TABLE [UserLog] ADD CONSTRAINT [PK_ID] PRIMARY KEY ([ID])";
+                        cmdVista.ExecuteNonQuery();
 
                         // The column is nullable, so existing log rows get null Keywords.
-                        cmdVistax.CommandText = "ALTER TABLE UserLog ADD [Keywords] NVarChar(MAX) NULL";
-                        cmdVistax.ExecuteNonQuery();
+                        cmdVista.CommandText = "ALTER TABLE UserLog ADD [Keywords] NVarChar(MAX) NULL";
+                        cmdVista.ExecuteNonQuery();
 
-                        cmdVistax.Parameters.AddWithValue("@NewVer", NewVer);
-                        cmdVistax.CommandText = "Update Configuration Set [Value]= @NewVer Where [Name] = 'DBVersion'";
-                        cmdVistax.ExecuteNonQuery();
+                        cmdVista.Parameters.AddWithValue("@NewVer", NewVer);
+                        cmdVista.CommandText = "Update Configuration Set [Value]= @NewVer Where [Name] = 'DBVersion'";
+                        cmdVista.ExecuteNonQuery();
 
                         vCon.Dispose();
                     }
@@ -157,36 +157,36 @@ namespace Global
             {
                 if (IsVistaConnection(sFile))
                 {
-                    using (var cmdVistax = new VistaDBCommand())
+                    using (var cmdVista = new VistaDBCommand())
                     {
                         VistaDBConnection vCon = new VistaDBConnection("Data Source='" + sFile + "'");
                         vCon.Open();
 
-                        cmdVistax.Connection = vCon;
+                        cmdVista.Connection = vCon;
 
                         // This table has no primary key, and the index on Class is not unique, so
                         // the same class can be stored more than once. Use and Visible become 1
                         // when an insert leaves them out.
-                        cmdVistax.CommandText = "Create Table [BinaryClasses] ([Class] nvarchar(500) Not Null, [Use] bit NOT NULL DEFAULT (1), [Visible] bit NOT NULL DEFAULT (1))";
-                        cmdVistax.ExecuteNonQuery();
+                        cmdVista.CommandText = "Create Table [BinaryClasses] ([Class] nvarchar(500) Not Null, [Use] bit NOT NULL DEFAULT (1), [Visible] bit NOT NULL DEFAULT (1))";
+                        cmdVista.ExecuteNonQuery();
                         
-                        cmdVistax.CommandText = "CREATE INDEX [IK_BinaryClasses_Class_Class] ON [BinaryClasses]([Class]);";
-                        cmdVistax.ExecuteNonQuery();
+                        cmdVista.CommandText = "CREATE INDEX [IK_BinaryClasses_Class_Class] ON [BinaryClasses]([Class]);";
+                        cmdVista.ExecuteNonQuery();
 
                         // This table also has no primary key, and the indexes below on Class and
                         // Phrase are not unique, so repeated class and phrase pairs are allowed.
-                        cmdVistax.CommandText = "Create Table [BinaryClassifier] ([Class] nvarchar(500) Not Null,[Phrase] nvarchar(500) Not Null,  [Use] bit NOT NULL DEFAULT (1))";
-                        cmdVistax.ExecuteNonQuery();
+                        cmdVista.CommandText = "Create Table [BinaryClassifier] ([Class] nvarchar(500) Not Null,[Phrase] nvarchar(500) Not Null,  [Use] bit NOT NULL DEFAULT (1))";
+                        cmdVista.ExecuteNonQuery();
 
-                        cmdVistax.CommandText = "CREATE INDEX [IK_BinaryClassifier_Class] ON [BinaryClassifier]([Class]);";
-                        cmdVistax.ExecuteNonQuery();
+                        cmdVista.CommandText = "CREATE INDEX [IK_BinaryClassifier_Class] ON [BinaryClassifier]([Class]);";
+                        cmdVista.ExecuteNonQuery();
 
-                        cmdVistax.CommandText = "CREATE INDEX [IK_BinaryClassifier_Phrase] ON [BinaryClassifier]([Phrase]);";
-                        cmdVistax.ExecuteNonQuery();
+                        cmdVista.CommandText = "CREATE INDEX [IK_BinaryClassifier_Phrase] ON [BinaryClassifier]([Phrase]);";
+                        cmdVista.ExecuteNonQuery();
 
-                        cmdVistax.Parameters.AddWithValue("@NewVer", NewVer);
-                        cmdVistax.CommandText = "Update Configuration Set [Value]= @NewVer Where [Name] = 'DBVersion'";
-                        cmdVistax.ExecuteNonQuery();
+                        cmdVista.Parameters.AddWithValue("@NewVer", NewVer);
+                        cmdVista.CommandText = "Update Configuration Set [Value]= @NewVer Where [Name] = 'DBVersion'";
+                        cmdVista.ExecuteNonQuery();
 
                         vCon.Dispose();
                     }
@@ -235,24 +235,24 @@ namespace Global
             {
                 if (IsVistaConnection(sFile))
                 {
-                    using (var cmdVistax = new VistaDBCommand())
+                    using (var cmdVista = new VistaDBCommand())
                     {
                         VistaDBConnection vCon = new VistaDBConnection("Data Source='" + sFile + "'");
                         vCon.Open();
 
-                        cmdVistax.Connection = vCon;
+                        cmdVista.Connection = vCon;
 
                         // The Classifier column is added as nullable to both tables, so existing
                         // rows hold null until it is set.
-                        cmdVistax.CommandText = "ALTER TABLE [BinaryClasses] ADD [Classifier] NVarChar(MAX) NULL";
-                        cmdVistax.ExecuteNonQuery();
+                        cmdVista.CommandText = "ALTER TABLE [BinaryClasses] ADD [Classifier] NVarChar(MAX) NULL";
+                        cmdVista.ExecuteNonQuery();
 
-                        cmdVistax.CommandText = "ALTER TABLE [BinaryClassifier] ADD [Classifier] NVarChar(MAX) NULL";
-                        cmdVistax.ExecuteNonQuery();
+                        cmdVista.CommandText = "ALTER TABLE [BinaryClassifier] ADD [Classifier] NVarChar(MAX) NULL";
+                        cmdVista.ExecuteNonQuery();
 
-                        cmdVistax.Parameters.AddWithValue("@NewVer", NewVer);
-                        cmdVistax.CommandText = "Update Configuration Set [Value]= @NewVer Where [Name] = 'DBVersion'";
-                        cmdVistax.ExecuteNonQuery();
+                        cmdVista.Parameters.AddWithValue("@NewVer", NewVer);
+                        cmdVista.CommandText = "Update Configuration Set [Value]= @NewVer Where [Name] = 'DBVersion'";
+                        cmdVista.ExecuteNonQuery();
 
                         vCon.Dispose();
                     }
@@ -292,20 +292,20 @@ namespace Global
             {
                 if (IsVistaConnection(sFile))
                 {
-                    using (var cmdVistax = new VistaDBCommand())
+                    using (var cmdVista = new VistaDBCommand())
                     {
                         VistaDBConnection vCon = new VistaDBConnection("Data Source='" + sFile + "'");
                         vCon.Open();
 
-                        cmdVistax.Connection = vCon;
+                        cmdVista.Connection = vCon;
 
                         // One statement adds both columns, so either both appear or neither does.
-                        cmdVistax.CommandText = "ALTER TABLE [Errors] ADD [ErrFile] NVarChar(MAX) NULL, [ErrFolder] NVarChar(MAX) NULL";
-                        cmdVistax.ExecuteNonQuery();
+                        cmdVista.CommandText = "ALTER TABLE [Errors] ADD [ErrFile] NVarChar(MAX) NULL, [ErrFolder] NVarChar(MAX) NULL";
+                        cmdVista.ExecuteNonQuery();
 
-                        cmdVistax.Parameters.AddWithValue("@NewVer", NewVer);
-                        cmdVistax.CommandText = "Update Configuration Set [Value]= @NewVer Where [Name] = 'DBVersion'";
-                        cmdVistax.ExecuteNonQuery();
+                        cmdVista.Parameters.AddWithValue("@NewVer", NewVer);
+                        cmdVista.CommandText = "Update Configuration Set [Value]= @NewVer Where [Name] = 'DBVersion'";
+                        cmdVista.ExecuteNonQuery();
 
                         vCon.Dispose();
                     }
@@ -342,24 +342,24 @@ namespace Global
             {
                 if (IsVistaConnection(sFile))
                 {
-                    using (var cmdVistax = new VistaDBCommand())
+                    using (var cmdVista = new VistaDBCommand())
                     {
                         VistaDBConnection vCon = new VistaDBConnection("Data Source='" + sFile + "'");
                         vCon.Open();
 
-                        cmdVistax.Connection = vCon;
+                        cmdVista.Connection = vCon;
 
                         // Both new columns are nullable, so existing license and error rows hold
                         // null.
-                        cmdVistax.CommandText = "ALTER TABLE [Licenses] ADD [Program] NVarChar(MAX) NULL";
-                        cmdVistax.ExecuteNonQuery();
+                        cmdVista.CommandText = "ALTER TABLE [Licenses] ADD [Program] NVarChar(MAX) NULL";
+                        cmdVista.ExecuteNonQuery();
 
-                        cmdVistax.CommandText = "ALTER TABLE [Errors] ADD [Application] NVarChar(MAX) NULL";
-                        cmdVistax.ExecuteNonQuery();
+                        cmdVista.CommandText = "ALTER TABLE [Errors] ADD [Application] NVarChar(MAX) NULL";
+                        cmdVista.ExecuteNonQuery();
 
-                        cmdVistax.Parameters.AddWithValue("@NewVer", NewVer);
-                        cmdVistax.CommandText = "Update Configuration Set [Value]= @NewVer Where [Name] = 'DBVersion'";
-                        cmdVistax.ExecuteNonQuery();
+                        cmdVista.Parameters.AddWithValue("@NewVer", NewVer);
+                        cmdVista.CommandText = "Update Configuration Set [Value]= @NewVer Where [Name] = 'DBVersion'";
+                        cmdVista.ExecuteNonQuery();
 
                         vCon.Dispose();
                     }
@@ -399,29 +399,29 @@ namespace Global
             {
                 if (IsVistaConnection(sFile))
                 {
-                    using (var cmdVistax = new VistaDBCommand())
+                    using (var cmdVista = new VistaDBCommand())
                     {
                         VistaDBConnection vCon = new VistaDBConnection("Data Source='" + sFile + "'");
                         vCon.Open();
 
-                        cmdVistax.Connection = vCon;
+                        cmdVista.Connection = vCon;
 
                         // These must run before the UPDATE below, which writes to Application.
-                        cmdVistax.CommandText = "ALTER TABLE [UserLog] ADD [Application] NVarChar(MAX) NULL";
-                        cmdVistax.ExecuteNonQuery();
+                        cmdVista.CommandText = "ALTER TABLE [UserLog] ADD [Application] NVarChar(MAX) NULL";
+                        cmdVista.ExecuteNonQuery();
 
-                        cmdVistax.CommandText = "ALTER TABLE [UserLog] ADD [TagAction] NVarChar(MAX) NULL";
-                        cmdVistax.ExecuteNonQuery();
+                        cmdVista.CommandText = "ALTER TABLE [UserLog] ADD [TagAction] NVarChar(MAX) NULL";
+                        cmdVista.ExecuteNonQuery();
 
                         // This must follow the ALTER above, because the column has to exist first.
                         // It tags every existing row with 'FindAlike'; rows added later stay null
                         // unless set.
-                        cmdVistax.CommandText = "Update [UserLog] Set [Application] = 'FindAlike'";
-                        cmdVistax.ExecuteNonQuery();
+                        cmdVista.CommandText = "Update [UserLog] Set [Application] = 'FindAlike'";
+                        cmdVista.ExecuteNonQuery();
 
-                        cmdVistax.Parameters.AddWithValue("@NewVer", NewVer);
-                        cmdVistax.CommandText = "Update Configuration Set [Value]= @NewVer Where [Name] = 'DBVersion'";
-                        cmdVistax.ExecuteNonQuery();
+                        cmdVista.Parameters.AddWithValue("@NewVer", NewVer);
+                        cmdVista.CommandText = "Update Configuration Set [Value]= @NewVer Where [Name] = 'DBVersion'";
+                        cmdVista.ExecuteNonQuery();
 
                         vCon.Dispose();
                     }
@@ -469,21 +469,21 @@ namespace Global
             {
                 if (IsVistaConnection(sFile))
                 {
-                    using (var cmdVistax = new VistaDBCommand())
+                    using (var cmdVista = new VistaDBCommand())
                     {
                         VistaDBConnection vCon = new VistaDBConnection("Data Source='" + sFile + "'");
                         vCon.Open();
 
-                        cmdVistax.Connection = vCon;
+                        cmdVista.Connection = vCon;
 
                         // The column is nullable, so existing concept names get a null
                         // Description.
-                        cmdVistax.CommandText = "ALTER TABLE [ConceptNames] ADD [Description] NVarChar(MAX) NULL";
-                        cmdVistax.ExecuteNonQuery();
+                        cmdVista.CommandText = "ALTER TABLE [ConceptNames] ADD [Description] NVarChar(MAX) NULL";
+                        cmdVista.ExecuteNonQuery();
 
-                        cmdVistax.Parameters.AddWithValue("@NewVer", NewVer);
-                        cmdVistax.CommandText = "Update Configuration Set [Value]= @NewVer Where [Name] = 'DBVersion'";
-                        cmdVistax.ExecuteNonQuery();
+                        cmdVista.Parameters.AddWithValue("@NewVer", NewVer);
+                        cmdVista.CommandText = "Update Configuration Set [Value]= @NewVer Where [Name] = 'DBVersion'";
+                        cmdVista.ExecuteNonQuery();
 
                         vCon.Dispose();
                     }
@@ -520,21 +520,21 @@ namespace Global
             {
                 if (IsVistaConnection(sFile))
                 {
-                    using (var cmdVistax = new VistaDBCommand())
+                    using (var cmdVista = new VistaDBCommand())
                     {
                         VistaDBConnection vCon = new VistaDBConnection("Data Source='" + sFile + "'");
                         vCon.Open();
 
-                        cmdVistax.Connection = vCon;
+                        cmdVista.Connection = vCon;
 
                         // This changes only the row whose ID is 2. If that row is missing, nothing
                         // changes and the new version is still recorded.
-                        cmdVistax.CommandText = "Update LicenseTypes Set [License]= 'Desktop Demo' Where ID = 2";
-                        cmdVistax.ExecuteNonQuery();
+                        cmdVista.CommandText = "Update LicenseTypes Set [License]= 'Desktop Demo' Where ID = 2";
+                        cmdVista.ExecuteNonQuery();
 
-                        cmdVistax.Parameters.AddWithValue("@NewVer", NewVer);
-                        cmdVistax.CommandText = "Update Configuration Set [Value]= @NewVer Where [Name] = 'DBVersion'";
-                        cmdVistax.ExecuteNonQuery();
+                        cmdVista.Parameters.AddWithValue("@NewVer", NewVer);
+                        cmdVista.CommandText = "Update Configuration Set [Value]= @NewVer Where [Name] = 'DBVersion'";
+                        cmdVista.ExecuteNonQuery();
 
                         vCon.Dispose();
                     }
@@ -595,19 +595,19 @@ namespace Global
             {
                 if (IsVistaConnection(sFile))
                 {
-                    using (var cmdVistax = new VistaDBCommand())
+                    using (var cmdVista = new VistaDBCommand())
                     {
                         VistaDBConnection vCon = new VistaDBConnection("Data Source='" + sFile + "'");
                         vCon.Open();
 
-                        cmdVistax.Connection = vCon;
+                        cmdVista.Connection = vCon;
 
-                        cmdVistax.CommandText = sSeq;
-                        cmdVistax.ExecuteNonQuery();
+                        cmdVista.CommandText = sSeq;
+                        cmdVista.ExecuteNonQuery();
 
-                        cmdVistax.Parameters.AddWithValue("@NewVer", NewVer);
-                        cmdVistax.CommandText = "Update Configuration Set [Value]= @NewVer Where [Name] = 'DBVersion'";
-                        cmdVistax.ExecuteNonQuery();
+                        cmdVista.Parameters.AddWithValue("@NewVer", NewVer);
+                        cmdVista.CommandText = "Update Configuration Set [Value]= @NewVer Where [Name] = 'DBVersion'";
+                        cmdVista.ExecuteNonQuery();
 
                         vCon.Dispose();
                     }
@@ -652,21 +652,21 @@ namespace Global
             {
                 if (IsVistaConnection(sFile))
                 {
-                    using (var cmdVistax = new VistaDBCommand())
+                    using (var cmdVista = new VistaDBCommand())
                     {
                         VistaDBConnection vCon = new VistaDBConnection("Data Source='" + sFile + "'");
                         vCon.Open();
 
-                        cmdVistax.Connection = vCon;
+                        cmdVista.Connection = vCon;
 
-                        cmdVistax.CommandText = sSeq1;
-                        cmdVistax.ExecuteNonQuery();
-                        cmdVistax.CommandText = sSeq2;
-                        cmdVistax.ExecuteNonQuery();
+                        cmdVista.CommandText = sSeq1;
+                        cmdVista.ExecuteNonQuery();
+                        cmdVista.CommandText = sSeq2;
+                        cmdVista.ExecuteNonQuery();
 
-                        cmdVistax.Parameters.AddWithValue("@NewVer", NewVer);
-                        cmdVistax.CommandText = "Update Configuration Set [Value]= @NewVer Where [Name] = 'DBVersion'";
-                        cmdVistax.ExecuteNonQuery();
+                        cmdVista.Parameters.AddWithValue("@NewVer", NewVer);
+                        cmdVista.CommandText = "Update Configuration Set [Value]= @NewVer Where [Name] = 'DBVersion'";
+                        cmdVista.ExecuteNonQuery();
 
                         vCon.Dispose();
                     }
@@ -738,19 +738,19 @@ namespace Global
 
                 if (IsVistaConnection(sFile))
                 {
-                    using (var cmdVistax = new VistaDBCommand())
+                    using (var cmdVista = new VistaDBCommand())
                     {
                         VistaDBConnection vCon = new VistaDBConnection("Data Source='" + sFile + "'");
                         vCon.Open();
 
-                        cmdVistax.Connection = vCon;
+                        cmdVista.Connection = vCon;
 
-                        cmdVistax.CommandText = sSeq;
-                        cmdVistax.ExecuteNonQuery();
+                        cmdVista.CommandText = sSeq;
+                        cmdVista.ExecuteNonQuery();
 
-                        cmdVistax.Parameters.AddWithValue("@NewVer", NewVer);
-                        cmdVistax.CommandText = "Update Configuration Set [Value]= @NewVer Where [Name] = 'DBVersion'";
-                        cmdVistax.ExecuteNonQuery();
+                        cmdVista.Parameters.AddWithValue("@NewVer", NewVer);
+                        cmdVista.CommandText = "Update Configuration Set [Value]= @NewVer Where [Name] = 'DBVersion'";
+                        cmdVista.ExecuteNonQuery();
 
                         vCon.Dispose();
                     }
@@ -790,19 +790,19 @@ namespace Global
             {
                 if (IsVistaConnection(sFile))
                 {
-                    using (var cmdVistax = new VistaDBCommand())
+                    using (var cmdVista = new VistaDBCommand())
                     {
                         VistaDBConnection vCon = new VistaDBConnection("Data Source='" + sFile + "'");
                         vCon.Open();
 
-                        cmdVistax.Connection = vCon;
+                        cmdVista.Connection = vCon;
 
-                        cmdVistax.CommandText = sSeq;
-                        cmdVistax.ExecuteNonQuery();
+                        cmdVista.CommandText = sSeq;
+                        cmdVista.ExecuteNonQuery();
 
-                        cmdVistax.Parameters.AddWithValue("@NewVer", NewVer);
-                        cmdVistax.CommandText = "Update Configuration Set [Value]= @NewVer Where [Name] = 'DBVersion'";
-                        cmdVistax.ExecuteNonQuery();
+                        cmdVista.Parameters.AddWithValue("@NewVer", NewVer);
+                        cmdVista.CommandText = "Update Configuration Set [Value]= @NewVer Where [Name] = 'DBVersion'";
+                        cmdVista.ExecuteNonQuery();
 
                         vCon.Dispose();
                     }

@@ -20,7 +20,6 @@ namespace Global
 
     public static partial class Common
     {
-        // Methods
         private static void ChangeDB29to30(string sFile, string NewVer)
         {
             // Creates the vwFiles2 view, then stamps DBVersion as NewVer on the same connection.
