@@ -79,9 +79,8 @@ namespace Global
         // then removes the parent that was added earlier.
         Array.Sort(aKeys);
 
-        foreach (string sConcept1 in aKeys)
+        foreach (string sConcept in aKeys)
         {
-            string sConcept = sConcept1; 
             if (ParentConceptsExist(poConcepts, sConcept))
             {
                 oValidConcepts.Add(sConcept, null);

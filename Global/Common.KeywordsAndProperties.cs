@@ -749,7 +749,7 @@ namespace Global
                         Path = (string)share["Path"];
                     }
 
-                    ManagementBaseObject result = (ManagementBaseObject)o.InvokeMethod("GetSecurityDescriptor", null, new InvokeMethodOptions());
+                    ManagementBaseObject result = o.InvokeMethod("GetSecurityDescriptor", null, new InvokeMethodOptions());
                     ManagementBaseObject descriptor = (ManagementBaseObject)result["Descriptor"];
                     ManagementBaseObject[] dacl = (ManagementBaseObject[])descriptor["DACL"];
                     foreach (ManagementBaseObject ace in dacl ?? new ManagementBaseObject[0])

@@ -234,12 +234,11 @@ namespace Global
                 // example "FindAlike.exe" gives "FindAlike".
                 cmd.Parameters.AddWithValue("@Application", AppDomain.CurrentDomain.FriendlyName.Split('.')[0]);
                 cmd.Connection = connection;
-                int r = 0;
                 // A failed insert is shown in a message box and not rethrown, so logging never
                 // raises an error from here.
                 try
                 {
-                    r = cmd.ExecuteNonQuery();
+                    cmd.ExecuteNonQuery();
                 }
                 catch (Exception eg)
                 {
@@ -269,10 +268,9 @@ namespace Global
                 cmd.Parameters.AddWithValue("@ErrFolder", NullToEmpty(errfolder));
                 cmd.Parameters.AddWithValue("@Application", AppDomain.CurrentDomain.FriendlyName.Split('.')[0]);
                 cmd.Connection = connection;
-                int r = 0;
                 try
                 {
-                    r = cmd.ExecuteNonQuery();
+                    cmd.ExecuteNonQuery();
                 }
                 catch (Exception eg)
                 {
@@ -294,8 +292,6 @@ namespace Global
             try
             {
                 img = System.Drawing.Image.FromFile(filename);
-                string s = img.RawFormat.Guid.ToString();
-                string s2 = ImageFormat.Jpeg.Guid.ToString();
                 bool flag = img.RawFormat.Guid == ImageFormat.Jpeg.Guid;
 
                 img.Dispose();
@@ -1023,9 +1019,8 @@ namespace Global
             MatchCollection m4 = r4.Matches(sConn);
             // When several quoted values appear, the last one wins, because each match overwrites
             // sFile.
-            foreach (object mt in m4)
+            foreach (object m in m4)
             {
-                object m = mt;
                 // Strips the surrounding quotes. For example "Data Source='C:\Db\a.vdb6'" gives
                 // C:\Db\a.vdb6.
                 sFile = (m.ToString().Substring(1, m.ToString().Length - 2));
@@ -1038,9 +1033,8 @@ namespace Global
                 Regex r = new Regex(pattern);
                 // Match the regular expression pattern against a text string.
                 MatchCollection m = r.Matches(sConn);
-                foreach (object mt in m)
+                foreach (object ma in m)
                 {
-                    object ma = mt;
                     sFile = (ma.ToString().Substring(1, ma.ToString().Length - 2));
                 }
             }

@@ -35,11 +35,10 @@ namespace Global
         {
 
             // bnot if true will use <> instead of = in where values
-            string sValues, sValue, sValues2, sMode = " = ", sMode2 = " = '";
-            VistaDBConnection sqlConneciton;
+            string sValue, sMode = " = ";
+            VistaDBConnection VDBConnection;
             VistaDBCommand cmd;
             int rows_affected;
-            Exception e;
             SqlConnection Connection;
             SqlCommand cmd1;
 
@@ -56,28 +55,27 @@ namespace Global
                 if (bNot)
                 {
                     sMode = " <> ";
-                    sMode2 = " <> '";
                 }
 
                 if (IsVistaConnection(sConnection))
                 {
-                    sqlConneciton = new VistaDBConnection(sConnection);
-                    if (sqlConneciton.State == System.Data.ConnectionState.Closed) sqlConneciton.Open();
+                    VDBConnection = new VistaDBConnection(sConnection);
+                    if (VDBConnection.State == System.Data.ConnectionState.Closed) VDBConnection.Open();
                     cmd = new VistaDBCommand();
                     if (sField == "")
                     {
-                        cmd = new VistaDBCommand("Delete from " + sTable, sqlConneciton);
+                        cmd = new VistaDBCommand("Delete from " + sTable, VDBConnection);
                     }
                     else
                     {
                         if (value is int)
                         {
-                            cmd = new VistaDBCommand("Delete from " + sTable + " where " + sField + sMode + Convert.ToInt32(value), sqlConneciton);
+                            cmd = new VistaDBCommand("Delete from " + sTable + " where " + sField + sMode + Convert.ToInt32(value), VDBConnection);
                         }
 
                         if (value is string || value is DateTime)
                         {
-                            cmd = new VistaDBCommand("Delete from " + sTable + " where " + sField + sMode + "@Value", sqlConneciton);
+                            cmd = new VistaDBCommand("Delete from " + sTable + " where " + sField + sMode + "@Value", VDBConnection);
                             cmd.Parameters.AddWithValue("@Value", value);
                         }
                     }
@@ -85,7 +83,7 @@ namespace Global
                     try
                     {
                         rows_affected = cmd.ExecuteNonQuery();
-                        sqlConneciton.Dispose();
+                        VDBConnection.Dispose();
                         if (rows_affected >= 0) 
                         {
                             return true;
@@ -97,11 +95,9 @@ namespace Global
                     }
                     catch (Exception ex)
                     {
-                        e = ex;
-
-                        LogError("RecordDelete Error", e, "Command text = " + cmd.CommandText, "Error");
-                        sqlConneciton.Dispose();
-                        sqlConneciton = null;
+                        LogError("RecordDelete Error", ex, "Command text = " + cmd.CommandText, "Error");
+                        VDBConnection.Dispose();
+                        VDBConnection = null;
                         return false;
                     }
                 }
@@ -144,8 +140,7 @@ namespace Global
                     }
                     catch (Exception ex)
                     {
-                        e = ex;
-                        LogError("RecordDelete Error", e, "Command text = " + cmd1.CommandText, "Error");
+                        LogError("RecordDelete Error", ex, "Command text = " + cmd1.CommandText, "Error");
                         Connection.Dispose();
                         Connection = null;
                         return false;

@@ -293,7 +293,7 @@ namespace Global
                 {
                     // The timeout comes from GetTimeout() and is not the provider default.
                     sqlCommand.CommandTimeout = GetTimeout();
-                    int iRecordsAffected = Convert.ToInt32(sqlCommand.ExecuteNonQuery());
+                    int iRecordsAffected = sqlCommand.ExecuteNonQuery();
                     logger.Debug("RecordUpdate End");
                     // Zero rows affected counts as a failure even though the statement ran. It is
                     // logged with an empty Exception, and shown only when bShowError is set.
@@ -463,7 +463,7 @@ namespace Global
                 try
                 {
                     cmd.CommandTimeout = GetTimeout();
-                    int iRecordsAffected = Convert.ToInt32(cmd.ExecuteNonQuery());
+                    int iRecordsAffected = cmd.ExecuteNonQuery();
                     logger.Debug("RecordUpdate End");
                     // As in the SqlClient overload, a match of zero rows returns false even though
                     // no exception occurred.

@@ -538,16 +538,14 @@ namespace Global
 		public static bool checkInstalled(string c_name)
 		{
 			string displayName;
-			RegistryKey key;
 
 			// search in: LocalMachine
 			using (RegistryKey uk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall"))
 			{
 				if (uk != null)
 				{
-					foreach (RegistryKey by in uk.GetSubKeyNames().Select(kn => key = uk.OpenSubKey(kn)))
+					foreach (RegistryKey key in uk.GetSubKeyNames().Select(kn => uk.OpenSubKey(kn)))
 					{
-						key = by;
 						displayName = key.GetValue("DisplayName") as string;
 						key.Close();
 						if (displayName != null && displayName.Contains(c_name))
@@ -564,9 +562,8 @@ namespace Global
 			{
 				if (lm != null)
 				{
-					foreach (RegistryKey r in lm.GetSubKeyNames().Select(kn => key = lm.OpenSubKey(kn)))
+					foreach (RegistryKey key in lm.GetSubKeyNames().Select(kn => lm.OpenSubKey(kn)))
 					{
-						key = r;
 						displayName = key.GetValue("DisplayName") as string;
 						key.Close();
 						if (displayName != null && displayName.Contains(c_name))
@@ -659,8 +656,7 @@ namespace Global
 			try
 			{
 				Microsoft.Office.Interop.Outlook.Application app = (Microsoft.Office.Interop.Outlook.Application)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("0006F03A-0000-0000-C000-000000000046")));
-				Microsoft.Office.Interop.Outlook.Application o = app;
-				Microsoft.Office.Interop.Outlook.NameSpace ns = (Microsoft.Office.Interop.Outlook.NameSpace)o.GetNamespace("MAPI");
+				Microsoft.Office.Interop.Outlook.NameSpace ns = app.GetNamespace("MAPI");
 
 				string ok = "";
 				for (int i = 1; i <= ns.Stores.Count; i++)
@@ -681,8 +677,8 @@ namespace Global
 				ns.Session.RemoveStore(mailbox);
 				ns.Logoff();
 				ns = null;
-				o.Quit();
-				o = null;
+				app.Quit();
+				app = null;
 				app.Quit();
 				app = null;
 			}

@@ -498,7 +498,7 @@ namespace Global
                         info.Arguments = "/select \"outlook:\\\\" + sFolderReplace;
 
                         info.UseShellExecute = false;
-                        Process p = Process.Start(info);
+                        Process.Start(info);
                         Cursor.Current = Cursors.Default;
                         return;
                     }
@@ -569,7 +569,7 @@ namespace Global
                         info.FileName = "\"" + sPath + "\"";
                         info.Arguments = "\"" + sFileName + "\"";
                         info.UseShellExecute = false;
-                        Process p = Process.Start(info);
+                        Process.Start(info);
                     }
 
 

@@ -146,7 +146,7 @@ namespace Global
         public static string LicenseName = "";
         public static int iSPCount = 0;
         public static int iSPFilesPerHr = 0;
-        public static float TextExtractDuration = (float)0;
+        public static float TextExtractDuration = 0;
         public static bool bDataSetCreated = false;
         public static string sOutFile = "";
         public static string sErrFile = "";

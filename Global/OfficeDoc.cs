@@ -96,7 +96,7 @@ namespace Global
                 case ".xlt":
                     for (int i = 1; i <= excelDoc.Worksheets.Count; i++)
                     {
-                        Excel.Range aRange = ((Excel.Worksheet)excelDoc.Worksheets[(object)i]).UsedRange;
+                        Excel.Range aRange = ((Excel.Worksheet)excelDoc.Worksheets[i]).UsedRange;
                         object[,] anArray = (object[,])aRange.get_Value(Excel.XlRangeValueDataType.xlRangeValueDefault);
                         foreach (object cell in anArray)
                             if (cell != null) sContent += cell.ToString() + " ";
