@@ -23,8 +23,8 @@ namespace Global
 			// skips database creation entirely.
 			object Connection = AppNameKey.GetValue("LocalConnection");
 			string[] SoftwarePath = new string[1];
-			object obsSoftwareDir = RegistryTools.GetSetting("FindAlike", "ExeDir", SoftwarePath);
-			var sDBPath = ToStringArray(obsSoftwareDir)[0] + "\\FindAlike.vdb5";
+			object oSoftwareDir = RegistryTools.GetSetting("FindAlike", "ExeDir", SoftwarePath);
+			var sDBPath = ToStringArray(oSoftwareDir)[0] + "\\FindAlike.vdb5";
 
             // If no local connection registery key, create one for the first time and set the connections.
             // Although written to use one or two connections, this version onwards uses only local connection.

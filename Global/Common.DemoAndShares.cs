@@ -609,8 +609,8 @@ namespace Global
                             folder = subFolders[folders[i]] as 	Outlook.Folder;
                             if (folder == null)
                             {
-                                Exception nnn = new Exception();
-                                Common.LogError("Error Getting Email folder", nnn, "Subfolders session :" + subFolders.Session.ToString() + " i = " + i.ToString(), "Error",false);
+                                Exception ex = new Exception();
+                                Common.LogError("Error Getting Email folder", ex, "Subfolders session :" + subFolders.Session.ToString() + " i = " + i.ToString(), "Error",false);
                                 return null;
                             }
                         }

@@ -325,7 +325,7 @@ namespace Global
         public static Boolean GetNonAdminFiles (String sExeFolder, String sProgram  )
         {
             //True for error
-            String sThis = "";
+            String sCurrentFile = "";
             try
             {
                 if (!Directory.Exists (sExeFolder)) Directory.CreateDirectory(sExeFolder);
@@ -349,26 +349,26 @@ namespace Global
                 {
                     using (WebClient Client = new WebClient())
                     {
-                        // sThis is updated before each download so that the error message names
+                        // sCurrentFile is updated before each download so that the error message names
                         // the file that failed.
-                        sThis = "FindAlike_Load.vdb5";
-                        if (!File.Exists(sExeFolder + sThis)) Client.DownloadFile("https://downloads.example/FindAlike_Load.vdb5", sExeFolder + sThis);
+                        sCurrentFile = "FindAlike_Load.vdb5";
+                        if (!File.Exists(sExeFolder + sCurrentFile)) Client.DownloadFile("https://downloads.example/FindAlike_Load.vdb5", sExeFolder + sCurrentFile);
                         
-                        sThis = "Caption Pro User Manual.chm";
-                        if (!File.Exists(sExeFolder + "Caption Pro User Manual.chm")) Client.DownloadFile("https://downloads.example/Caption Pro User Manual.chm", sExeFolder + sThis);
+                        sCurrentFile = "Caption Pro User Manual.chm";
+                        if (!File.Exists(sExeFolder + "Caption Pro User Manual.chm")) Client.DownloadFile("https://downloads.example/Caption Pro User Manual.chm", sExeFolder + sCurrentFile);
 
-                        sThis = "Caption Pro User Manual.pdf";
-                        if (!File.Exists(sExeFolder + "Caption Pro User Manual.pdf")) Client.DownloadFile("https://downloads.example/Caption Pro User Manual.pdf", sExeFolder + sThis);
+                        sCurrentFile = "Caption Pro User Manual.pdf";
+                        if (!File.Exists(sExeFolder + "Caption Pro User Manual.pdf")) Client.DownloadFile("https://downloads.example/Caption Pro User Manual.pdf", sExeFolder + sCurrentFile);
 
-                        sThis = "Caption Pro FAQs.pdf";
-                        if (!File.Exists(sExeFolder + "Caption Pro FAQs.pdf")) Client.DownloadFile("https://downloads.example/Caption Pro FAQs.pdf", sExeFolder + sThis);
+                        sCurrentFile = "Caption Pro FAQs.pdf";
+                        if (!File.Exists(sExeFolder + "Caption Pro FAQs.pdf")) Client.DownloadFile("https://downloads.example/Caption Pro FAQs.pdf", sExeFolder + sCurrentFile);
                     }
                    
                 }
             }
             catch (Exception e)
             {
-                LogError("Error copying required file from https://downloads.example/" + sThis + ". Check that Internet connection available", e, "", "Error", true, -1);
+                LogError("Error copying required file from https://downloads.example/" + sCurrentFile + ". Check that Internet connection available", e, "", "Error", true, -1);
                 return true;
             }
             //Now create database

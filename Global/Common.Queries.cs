@@ -292,10 +292,10 @@ namespace Global
             try
             {
                 img = System.Drawing.Image.FromFile(filename);
-                bool flag = img.RawFormat.Guid == ImageFormat.Jpeg.Guid;
+                bool bJpeg = img.RawFormat.Guid == ImageFormat.Jpeg.Guid;
 
                 img.Dispose();
-                return flag;
+                return bJpeg;
             }
             catch (OutOfMemoryException)
             {

@@ -119,7 +119,7 @@ namespace Global
 		/// </summary>
 		public static string GetFilterList()
 		{
-			string Fs = "";
+			string sFilters = "";
 			var classes = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Classes");
 			if (classes == null) return null;
 			using (classes)
@@ -149,13 +149,13 @@ namespace Global
 							// their own filter DLL are listed.
 							if (dllDef != null && addIn != null && dllDef.IndexOf("query.dll") < 0)
 							{
-								Fs = Fs + e.ToLower() + ";";
+								sFilters = sFilters + e.ToLower() + ";";
 							}
 						}
 					}
 				}
 			}
-			return Fs;
+			return sFilters;
 		}
 
         /// <summary>

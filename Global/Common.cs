@@ -41,13 +41,13 @@ namespace Global
                         Outlook.MailItem oMsg = (Outlook.MailItem)StartFolder.Items[FolderIndex];
                         // The subject is cut so the folder, separator, name and ".msg" stay near
                         // 250 characters; a 200-character folder path leaves 50 for the subject.
-                        string MSG = MakeLegalFileName(oMsg.Subject, 250 - strPath.Length);  // The latest Microsoft Outlook type library has a MailItem class and various other classes like AppointmentItem, ContactItem, etc.
-                        string sFileName = strPath + "\\" + MSG + ".msg";  // Path and file name you need
+                        string sLegalSubject = MakeLegalFileName(oMsg.Subject, 250 - strPath.Length);  // The latest Microsoft Outlook type library has a MailItem class and various other classes like AppointmentItem, ContactItem, etc.
+                        string sFileName = strPath + "\\" + sLegalSubject + ".msg";  // Path and file name you need
 
                         // A second mail with the same subject gets its item index appended; a
                         // third clash with the same index would overwrite.
                         if (File.Exists(sFileName))
-                            sFileName = strPath + "\\" + MSG + "_" + FolderIndex + ".msg";
+                            sFileName = strPath + "\\" + sLegalSubject + "_" + FolderIndex + ".msg";
                         oMsg.SaveAs(sFileName, System.Reflection.Missing.Value);
                         // The saved file takes the mail's modification time so file dates mirror
                         // the mailbox.
@@ -511,11 +511,11 @@ namespace Global
                 {
                     if (sOutlookEntryID != "")
                     {
-                        Microsoft.Office.Interop.Outlook.Application t = new Outlook.Application();
-                        Microsoft.Office.Interop.Outlook.NameSpace ns = t.GetNamespace("MAPI");
+                        Microsoft.Office.Interop.Outlook.Application app = new Outlook.Application();
+                        Microsoft.Office.Interop.Outlook.NameSpace ns = app.GetNamespace("MAPI");
                         // Passing the store ID lets GetItemFromID look in the store that holds the
                         // folder, not only the default store.
-                        object aFolder = GetFolder(t, sFolder).StoreID;
+                        object aFolder = GetFolder(app, sFolder).StoreID;
                         try
                         {
                             dynamic oMail = ns.GetItemFromID(sOutlookEntryID, aFolder);
@@ -588,8 +588,8 @@ namespace Global
 
         public static Outlook.MailItem GetMailItemfromEntryID(string sEntryID)
         {
-            Outlook.Application t = new Outlook.Application();
-            Outlook.NameSpace ns = t.GetNamespace("MAPI");
+            Outlook.Application app = new Outlook.Application();
+            Outlook.NameSpace ns = app.GetNamespace("MAPI");
             try
             {
                 dynamic oMail = ns.GetItemFromID(sEntryID);

@@ -271,14 +271,14 @@ namespace Global
                 // connection keeps its state; this one is disposed once the cache is reloaded.
                 VistaDBConnection oConn = new VistaDBConnection(VDBconnection.ConnectionString);
                 oConn.Open();
-                int itmp;
+                int iNetwork;
                 if (bNetwork)
                 {
-                    itmp = 1;
+                    iNetwork = 1;
                 }
                 else
                 {
-                    itmp = 0;
+                    iNetwork = 0;
                 }
 
                 VistaDBCommand sqlCommand;
@@ -295,7 +295,7 @@ namespace Global
                     if (oConn.State == ConnectionState.Closed) oConn.Open();
                     // The network flag is concatenated as the literal 0 or 1 because it only ever
                     // takes those two values; name and value go through parameters.
-                    sqlCommand = new VistaDBCommand("Insert Into  Configuration([Name],[Value],network) Values (@name,@value," + itmp + ")", oConn);
+                    sqlCommand = new VistaDBCommand("Insert Into  Configuration([Name],[Value],network) Values (@name,@value," + iNetwork + ")", oConn);
                     sqlCommand.Parameters.AddWithValue("@name", ConfigName);
                     sqlCommand.Parameters.AddWithValue("@value", ConfigValue);
                     var iCounter = sqlCommand.ExecuteScalar();
@@ -325,14 +325,14 @@ namespace Global
                 SqlConnection oConn = new SqlConnection(SQLconnection.ConnectionString);
 
                 oConn.Open();
-                int itmp;
+                int iNetwork;
                 if (bNetwork)
                 {
-                    itmp = 1;
+                    iNetwork = 1;
                 }
                 else
                 {
-                    itmp = 0;
+                    iNetwork = 0;
                 }
 
                 SqlCommand sqlCommand;
@@ -347,7 +347,7 @@ namespace Global
                 else
                 {
                     if (oConn.State == ConnectionState.Closed) oConn.Open();
-                    sqlCommand = new SqlCommand("Insert Into  Configuration([Name],[Value],network) Values (@name,@value," + itmp + ")", oConn);
+                    sqlCommand = new SqlCommand("Insert Into  Configuration([Name],[Value],network) Values (@name,@value," + iNetwork + ")", oConn);
                     sqlCommand.Parameters.AddWithValue("@name", ConfigName);
                     sqlCommand.Parameters.AddWithValue("@value", ConfigValue);
                     var iCounter = sqlCommand.ExecuteScalar();
@@ -390,14 +390,14 @@ namespace Global
                     var connection = new VistaDBConnection();
                     connection.ConnectionString = sConnectionString;
                     connection.Open();
-                    int itmp;
+                    int iNetwork;
                     if (bNetwork)
                     {
-                        itmp = 1;
+                        iNetwork = 1;
                     }
                     else
                     {
-                        itmp = 0;
+                        iNetwork = 0;
                     }
 
                     VistaDBCommand sqlCommand;
@@ -412,7 +412,7 @@ namespace Global
                     else
                     {
                         if (connection.State == ConnectionState.Closed) connection.Open();
-                        sqlCommand = new VistaDBCommand("Insert Into  Configuration([Name],[Value],network) Values (@name,@value," + itmp + ")", connection);
+                        sqlCommand = new VistaDBCommand("Insert Into  Configuration([Name],[Value],network) Values (@name,@value," + iNetwork + ")", connection);
                         sqlCommand.Parameters.AddWithValue("@name", ConfigName);
                         sqlCommand.Parameters.AddWithValue("@value", ConfigValue);
                         var iCounter = sqlCommand.ExecuteScalar();
@@ -444,14 +444,14 @@ namespace Global
                     connection.ConnectionString = sConnectionString;
 
                     connection.Open();
-                    int itmp;
+                    int iNetwork;
                     if (bNetwork)
                     {
-                        itmp = 1;
+                        iNetwork = 1;
                     }
                     else
                     {
-                        itmp = 0;
+                        iNetwork = 0;
                     }
 
                     SqlCommand sqlCommand;
@@ -469,7 +469,7 @@ namespace Global
                     else
                     {
                         if (connection.State == ConnectionState.Closed) connection.Open();
-                        sqlCommand = new SqlCommand("Insert Into  Configuration([Name],[Value],network) Values (@name,@value," + itmp + ")", connection);
+                        sqlCommand = new SqlCommand("Insert Into  Configuration([Name],[Value],network) Values (@name,@value," + iNetwork + ")", connection);
                         sqlCommand.Parameters.AddWithValue("@name", ConfigName);
                         sqlCommand.Parameters.AddWithValue("@value", ConfigValue);
                         var iCounter = sqlCommand.ExecuteScalar();
